@@ -74,7 +74,7 @@ namespace IXVEVO.Imaging.Wjp.Communication
         {
             try
             {   //uses OID: "public 1.3.6.1.2.1.1.1.0 timeout=3000ms retries=15"
-                Snmpv1Args args = new Snmpv1Args();
+                Snmpv1Args args = new Snmpv1Args(ip, SnmpRequestType.Get);
                 args.Port = 161;
                 args.Retries = 15;
                 args.Timeout = 3000;
@@ -87,7 +87,7 @@ namespace IXVEVO.Imaging.Wjp.Communication
                 if (results != null)
                 {
                     SnmpVar value = results[OneWattHelper.oneWattWake];
-                    if ((value != null) && (value.Error == SnmpError.NoError) &&
+                    if ((value != null) && (value.Error == SnmpErrorType.NoError) &&
                         (value.Type == SnmpValueType.OctetString))
                     {
                         //Now this is an odd thing as this request is a get, but passes back a null value for the 
@@ -117,7 +117,7 @@ namespace IXVEVO.Imaging.Wjp.Communication
             try
             {   
                 //uses OID: "public 1.3.6.1.4.1.11.2.3.9.4.2.1.1.1.65.0 (0x4041) timeout=1000ms retries=3"
-                Snmpv1Args args = new Snmpv1Args();
+                Snmpv1Args args = new Snmpv1Args(ip, SnmpRequestType.Get);
                 args.Port = 161;
                 args.Retries = 3;
                 args.Timeout = 1000;
@@ -130,7 +130,7 @@ namespace IXVEVO.Imaging.Wjp.Communication
                 if (results != null)
                 {
                     SnmpVar value = results[OneWattHelper.oneWattProbe];
-                    if ((value != null) && (value.Error == SnmpError.NoError) &&
+                    if ((value != null) && (value.Error == SnmpErrorType.NoError) &&
                         (value.Type == SnmpValueType.Integer))
                     {
                         try

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using System.Security.Permissions;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Http;
 
 namespace IXVEVO.Imaging.Wjp.Discovery.Client
 {

@@ -9,11 +9,8 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
     using System.Net.Sockets;
     using System.Text.RegularExpressions;
     using IXVEVO.Imaging.Wjp.Communication;
-    using IXVEVO.Imaging.Wjp.Communication.Protocol.Icmp;
     using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
-    using IXVEVO.Imaging.Wjp.Database.Client;
     using IXVEVO.Imaging.Wjp.Discovery.Client;
-    using IXVEVO.Imaging.Wjp.Moab.Debug;
     using IXVEVO.Imaging.Wjp.Moabdevice.Client;
     using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 
@@ -2161,7 +2158,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <returns><b>true</b> if jetdirect, <b>false</b> otherwise.</returns>
         private static bool DeviceIsJetDirect(string devSysDescr)
         {
-            Regex jdRegexCT = new Regex(".*JETDIRegexCT.*", RegexOptions.IgnoreCase);
+            Regex jdRegexCT = new Regex(".*JETDIRECT.*", RegexOptions.IgnoreCase);
             Regex jdRegexPS = new Regex(".*JETPS\\.NLM.*", RegexOptions.IgnoreCase);
             Regex hpRegex = new Regex(".*HP .*", RegexOptions.IgnoreCase);
             Regex multiEnvRegex = new Regex(".*MULTI-ENVIRONMENT.*", RegexOptions.IgnoreCase);

@@ -17,7 +17,6 @@ using System.IO;
 using System.Net.Sockets;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Diagnostics;
 
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 
-using IXVEVO.ScalableTest.Framework;
 
 namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
 {

@@ -1,6 +1,5 @@
 using System;
 
-using IXVEVO.ScalableTest.Framework;
 
 namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
 {

@@ -1,4 +1,3 @@
-using IXVEVO.ScalableTest.Framework;
 
 namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
 {

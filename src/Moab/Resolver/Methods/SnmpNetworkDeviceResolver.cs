@@ -6,14 +6,10 @@ using System.Xml.XPath;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.WmiDcom;
 using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
-using IXVEVO.Imaging.Wjp.Moab.Resolver.Manager;
-using IXVEVO.Imaging.Wjp.MoabDevice.Client;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Framework.Collections.Generic;
 using IXVEVO.Imaging.Wjp.Moab.Resolver;
 
 namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods

@@ -1,0 +1,44 @@
+#!/bin/bash
+# Stands in for a network printer's SNMP agent: runs Debian's snmpd as the printer of
+# printer.conf on udp 127.0.0.1:161 (needs root for port 161).
+#   start.sh start PIDFILE            start the printer (awake), its pid in PIDFILE
+#   start.sh start PIDFILE sleeping   start the printer asleep (adds sleeping.conf)
+#   start.sh stop PIDFILE             stop it by its pid
+# State (log, persistent dir) lives in $SNMPD_DIR (default /tmp/printer-snmpd).
+set -eu
+here=$(cd "$(dirname "$0")" && pwd)
+dir=${SNMPD_DIR:-${TMPDIR:-/tmp}/printer-snmpd}
+pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping]}
+
+stop() {
+    if [ -s "$pidfile" ]; then
+        pid=$(cat "$pidfile")
+        kill "$pid" 2>/dev/null || true
+        for _ in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.1; done
+        rm -f "$pidfile"
+    fi
+}
+
+case "$1 ${3:-}" in
+    "stop ") stop; exit 0 ;;
+    "start sleeping") conf=$here/printer.conf,$here/sleeping.conf ;;
+    "start ") conf=$here/printer.conf ;;
+    *) echo "usage: $0 start|stop PIDFILE [sleeping]" >&2; exit 2 ;;
+esac
+
+if ! command -v snmpd >/dev/null 2>&1 && [ ! -x /usr/sbin/snmpd ]; then
+    apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq snmpd >/dev/null
+fi
+snmpd=$(command -v snmpd || echo /usr/sbin/snmpd)
+
+stop
+# A fresh persistent dir each start, so the v3 users are created from printer.conf again.
+rm -rf "$dir/persist"
+mkdir -p "$dir/persist"
+# -C: only the given config files; -m "": load no MIB files; the daemon forks and writes its pid.
+MIBS= "$snmpd" -C -c "$conf" -p "$pidfile" --persistentDir="$dir/persist" -m "" -Lf "$dir/snmpd.log"
+for _ in $(seq 50); do [ -s "$pidfile" ] && break; sleep 0.1; done
+if [ ! -s "$pidfile" ]; then
+    echo "snmpd did not start; see $dir/snmpd.log" >&2
+    exit 1
+fi
