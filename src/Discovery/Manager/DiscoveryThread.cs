@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using IXVEVO.Imaging.Wjp.Core.Framework;
 using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
-using IXVEVO.Imaging.Wjp.Discovery.Communication;
 using IXVEVO.Imaging.Wjp.Discovery.Library;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 
