@@ -15,6 +15,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         /// between '|' on both sides.
         /// </summary>
         Comment = 0,
+        Description = Comment,
 
         /// <summary>
         /// ADS_Description - Description - For printers the user enters it during 

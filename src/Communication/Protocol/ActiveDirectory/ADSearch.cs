@@ -172,6 +172,10 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             {
                 tracer.Warning("NotSupportedException occurred in GetObjects()", nsEx);
             }
+            catch (Exception ldapEx) when (ldapEx.GetType().FullName == "Novell.Directory.Ldap.LdapException")
+            {
+                throw (new ADException("LdapException in GetObjects()", ldapEx));
+            }
 
             return adObjects;
         }
@@ -1555,7 +1559,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
 			}
 
 			DirectoryEntry entry = new DirectoryEntry(directoryString, userName, password, AuthenticationTypes.Secure);
-			Object o = entry.NativeObject;
+			try { Object o = entry.NativeObject; } catch (NotImplementedException) { }
 			return entry;
 		}
 

@@ -19,7 +19,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
 
         public ActiveDirectoryComponent()
         {
-            m_Logger.Info("Creation");
+            tracer.Info("Creation");
         }
 
         #endregion
@@ -248,7 +248,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             ADObject domain = GetObject(ADClassType.Domain, null, cred, SearchScope.Base, ReferralChasingOption.All);
             if (domain != null)
             {
-                m_Logger.Debug("GetLocations() - Found Root Domain " + domain.ToString());
+                tracer.Debug("GetLocations() - Found Root Domain " + domain.ToString());
                 locations = new ADObjectCollection();
                 locations.Add(domain);
             }
@@ -270,10 +270,10 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                     if (locations.ContainsName(td) || locations.ContainsNameUnqualified(td) ||
                         locations.ContainsAdsPath(td) || locations.ContainsObjectGuid(td))
                     {
-                        m_Logger.Debug("GetLocations() - Duplicate found " + td.ToString());
+                        tracer.Debug("GetLocations() - Duplicate found " + td.ToString());
                         continue;
                     }
-                    m_Logger.Debug("GetLocations() - Adding trusted domain as a location " + td.ToString());
+                    tracer.Debug("GetLocations() - Adding trusted domain as a location " + td.ToString());
                     locations.Add(td);
                 }
             }
@@ -318,7 +318,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         {
             if (samAccountName == null)
             {
-                m_Logger.Error("GetUserOrGroup() - SAM Account Name specified is NULL");
+                tracer.Error("GetUserOrGroup() - SAM Account Name specified is NULL");
                 return null;
             }
 
@@ -342,7 +342,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                 }
                 catch (Exception e)
                 {
-                    m_Logger.Warning("GetUserOrGroup() - An error occurred trying to GetDomain()", e);
+                    tracer.Warning("GetUserOrGroup() - An error occurred trying to GetDomain()", e);
                 }
             }
 
@@ -358,7 +358,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUserOrGroup() - ADException caught", e);
+                tracer.Error("GetUserOrGroup() - ADException caught", e);
                 throw;
             }
             return user;
@@ -425,7 +425,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         {
             if (samAccountName == null)
             {
-                m_Logger.Error("GetUserOrGroupLocal() - SAM Account Name cannot be NULL");
+                tracer.Error("GetUserOrGroupLocal() - SAM Account Name cannot be NULL");
                 return null;
             }
 
@@ -515,7 +515,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUsersOrGroups - ADException caught", e);
+                tracer.Error("GetUsersOrGroups - ADException caught", e);
                 throw;
             }
 
@@ -545,7 +545,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         {
             if (samAccountName == null)
             {
-                m_Logger.Error("GetUsersOrGroupsLocal() - SAM Account Name cannot be NULL");
+                tracer.Error("GetUsersOrGroupsLocal() - SAM Account Name cannot be NULL");
                 return null;
             }
 
@@ -564,7 +564,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUsersOrGroupsLocal() - ADException caught", e);
+                tracer.Error("GetUsersOrGroupsLocal() - ADException caught", e);
                 throw;
             }
 
@@ -603,7 +603,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         {
             if (sid == null)
             {
-                m_Logger.Error("GetUserBySid() - SID cannot be null");
+                tracer.Error("GetUserBySid() - SID cannot be null");
                 return null;
             }
 
@@ -666,7 +666,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUserBySid() - ADException caught", e);
+                tracer.Error("GetUserBySid() - ADException caught", e);
                 throw;
             }
 
@@ -694,7 +694,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         {
             if (user == null)
             {
-                m_Logger.Error("GetSidByUser() - User cannot be NULL");
+                tracer.Error("GetSidByUser() - User cannot be NULL");
                 return null;
             }
 
@@ -712,7 +712,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetSidByUser() - ADException caught", e);
+                tracer.Error("GetSidByUser() - ADException caught", e);
                 throw;
             }
 
@@ -886,7 +886,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                     if (domains.ContainsName(td) || domains.ContainsNameUnqualified(td) ||
                         domains.ContainsAdsPath(td) || domains.ContainsObjectGuid(td))
                     {
-                        m_Logger.Debug("GetDomains() - Duplicate found " + td.ToString());
+                        tracer.Debug("GetDomains() - Duplicate found " + td.ToString());
                         continue;
                     }
                     domains.Add(td);
@@ -995,7 +995,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetGroups() - ADException caught", e);
+                tracer.Error("GetGroups() - ADException caught", e);
                 throw;
             }
             if (results == null)
@@ -1191,7 +1191,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUsersGroups() - ADException caught", e);
+                tracer.Error("GetUsersGroups() - ADException caught", e);
                 throw;
             }
             if (results == null)
@@ -1267,7 +1267,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetUser() - ADException caught", e);
+                tracer.Error("GetUser() - ADException caught", e);
                 throw;
             }
             if (result == null)
@@ -1389,7 +1389,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             }
             catch (ADException e)
             {
-                m_Logger.Error("GetTrustedDomains() - ADException caught", e);
+                tracer.Error("GetTrustedDomains() - ADException caught", e);
             }
 
             return domains;
@@ -1420,7 +1420,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                 }
                 catch (ADException e)
                 {
-                    m_Logger.Error("GetTrustedDomain() - ADException caught", e);
+                    tracer.Error("GetTrustedDomain() - ADException caught", e);
                 }
             }
 

@@ -167,12 +167,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
 
                 if ((ret == ERROR_SUCCESS) || (ret == ERROR_MORE_DATA) || (entriesRead > 0))
                 {
-                    Int32 structToEnumamarateOver = buf.ToInt32();
+                    IntPtr structToEnumamarateOver = buf;
                     for (int i = 0; i < entriesRead; i++)
                     {
                         NativeMethods.SERVER_INFO_101 serverInfo101;
-                        serverInfo101 = (NativeMethods.SERVER_INFO_101)Marshal.PtrToStructure(new IntPtr(structToEnumamarateOver), typeof(NativeMethods.SERVER_INFO_101));
-                        structToEnumamarateOver += Marshal.SizeOf(serverInfo101);
+                        serverInfo101 = (NativeMethods.SERVER_INFO_101)Marshal.PtrToStructure(structToEnumamarateOver, typeof(NativeMethods.SERVER_INFO_101));
+                        structToEnumamarateOver = IntPtr.Add(structToEnumamarateOver, Marshal.SizeOf(serverInfo101));
 
                         //Push it into the array.
                         ServerInfo101 serverInfo = new ServerInfo101(
