@@ -6,6 +6,9 @@ using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
 using IXVEVO.Imaging.Wjp.Core.Framework;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Moab.Resolver.Methods;
+using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using Xunit;
 
 namespace IndependentDiscovery.Tests
@@ -81,6 +84,83 @@ namespace IndependentDiscovery.Tests
                 IPEndPoint from = null;
                 Assert.NotEmpty(udp.Receive(ref from));
             }
+        }
+
+        private NetworkNodeCollection Resolve(Func<SnmpNetworkDeviceResolver, NetworkNode, NetworkNodeCollection> resolve)
+        {
+            return resolve(new SnmpNetworkDeviceResolver(1000, 161, 3, snmp), new NetworkNode("127.0.0.1"));
+        }
+
+        [Fact]
+        public void ResolveNodeV1ReturnsTheStandInPrinter()
+        {
+            NetworkNodeCollection nodes = Resolve((r, n) => r.ResolveNodeV1(n, new SnmpV1GetCredential("public")));
+            // The stand-in is a print server of two ports; v1 asks the second with community public.2.
+            Assert.Equal(new[] { 1, 2 }, new[] { ((DeviceNode)nodes[0]).Port, ((DeviceNode)nodes[1]).Port });
+            DeviceNode device = (DeviceNode)nodes[0];
+            Assert.Equal("HP LaserJet P3015", device.DeviceModel);
+            Assert.Equal("CNB1A23456", device.SerialNum);
+            Assert.Equal("001B78AABBCC", device.AddressMac);
+            Assert.Equal("20130703 07.170.0", device.PrinterFirmwareVersion);
+            Assert.Equal("DEV_HP_JETDIRECT", device.DeviceType);
+            Assert.Equal("PTR_CLASS_PRINTER", device.DeviceClass);
+            Assert.Equal("NPI0A1B2C", device.SysName);
+            Assert.Equal(PrinterFixture.SysDescr, device.SysDesc);
+            Assert.NotNull(device.NicModel);
+        }
+
+        [Fact]
+        public void ResolveNodeV1WithAWrongCommunityTimesOut()
+        {
+            SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(300, 161, 1, snmp);
+            Exception e = Assert.Throws<DiscoveryException>(() => resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("private")));
+            Assert.IsType<SnmpTimeoutException>(e.InnerException);
+        }
+
+        [Fact]
+        public void ResolveNodeV3FindsTheSamePrinterWithEitherUserAndNotWithAWrongPassword()
+        {
+            foreach (SnmpV3Credential cred in new[] {
+                new SnmpV3Credential("printer-sha", "shapassword", "aespassword", SnmpV3AuthenticationProtocolType.SHA, SnmpV3PrivacyProtocolType.AES, null),
+                new SnmpV3Credential("printer-md5", "md5password", "despassword", SnmpV3AuthenticationProtocolType.MD5, SnmpV3PrivacyProtocolType.DES, null) })
+            {
+                DeviceNode device = (DeviceNode)Assert.Single(Resolve((r, n) => r.ResolveNodeV3(n, cred)));
+                Assert.Equal("HP LaserJet P3015", device.DeviceModel);
+                Assert.Equal("CNB1A23456", device.SerialNum);
+            }
+            SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(300, 161, 1, snmp);
+            Assert.Throws<DiscoveryException>(() => resolver.ResolveNodeV3(new NetworkNode("127.0.0.1"),
+                new SnmpV3Credential("printer-sha", "wrongpassword", "aespassword", SnmpV3AuthenticationProtocolType.SHA, SnmpV3PrivacyProtocolType.AES, null)));
+        }
+
+        [Fact]
+        public void AnAwakePrinterIsNotWoken()
+        {
+            Assert.False(new OneWattHelper(snmp).ProbeAndWake(new IPV4Address("127.0.0.1"), false));
+        }
+    }
+
+    /// <summary>
+    /// The stand-in printer asleep (one-watt power state 11).
+    /// </summary>
+    public sealed class SleepingPrinterFixture : IDisposable
+    {
+        private readonly StandIn printer = new StandIn("snmpd/start.sh", "sleeping");
+        public void Dispose() { printer.Dispose(); }
+    }
+
+    [Collection("printer")]
+    public class OneWattTests : IClassFixture<SleepingPrinterFixture>
+    {
+        [Fact]
+        public void ASleepingPrinterIsWokenAndFound()
+        {
+            Snmp snmp = new Snmp(new EventRouter(), new IPThrottle(), new DnsComponent());
+            Assert.True(new OneWattHelper(snmp).ProbeAndWake(new IPV4Address("127.0.0.1"), false));
+
+            SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(1000, 161, 3, snmp);
+            resolver.IsOneWattCheckNeeded = true;
+            Assert.Equal(2, resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("public")).Count);
         }
     }
 }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml.XPath;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client;
