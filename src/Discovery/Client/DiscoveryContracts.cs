@@ -30,6 +30,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         NetworkNodeCollection StartDiscovery(DiscoverySettings settings, CredentialList credentials);
         int NodesDiscovered { get; }
         int PercentComplete { get; }
+        MethodState DiscoveryState { get; }
         void StopDiscovery();
     }
 
@@ -45,12 +46,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
     /// <summary>
     /// A listener for devices that announce themselves, driven by ListenerThread.
     /// </summary>
-    public interface IListener
+    public interface IListener : IDisposable
     {
         string Name { get; }
         ListenerState State { get; set; }
         void Start();
-        void Stop();
     }
 
     /// <summary>

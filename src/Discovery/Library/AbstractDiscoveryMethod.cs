@@ -5,14 +5,9 @@
  * settings, StartDiscovery and progress counts.
  */
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
-using IXVEVO.Imaging.Wjp.Core.Framework.IO;
-using IXVEVO.Imaging.Wjp.Core.Framework.Configuration;
 using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
 
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.DirectoryServices;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Vendor.Hp;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Printer;
 
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 

@@ -10,11 +10,9 @@ using System.ServiceModel;
 using System.Collections.Generic;
 
 using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
-using IXVEVO.Imaging.Wjp.Core.Framework.Configuration;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.DirectoryServices;
 
 namespace IXVEVO.Imaging.Wjp.Discovery.Library
 {

@@ -5,6 +5,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
     using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
     using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
     using IXVEVO.Imaging.Wjp.Core.Framework;
+    using Utility = IXVEVO.Imaging.Wjp.Core.Framework.Utility;
     using IXVEVO.Imaging.Wjp.Discovery.Client;
     using IXVEVO.Imaging.Wjp.Discovery.Library;
     using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;

@@ -7,7 +7,6 @@ using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Discovery.Library;
 using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Communication.Library;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Type;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 
 namespace IXVEVO.Imaging.Wjp.Discovery.Methods

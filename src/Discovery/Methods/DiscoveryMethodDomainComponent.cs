@@ -4,7 +4,6 @@ using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Discovery.Library;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Type;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi;
 

@@ -10,7 +10,6 @@ using IXVEVO.Imaging.Wjp.Core.Framework.Utility;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Discovery.Library;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Administration;
 using IXVEVO.Imaging.Wjp.Communication;
 
 namespace IXVEVO.Imaging.Wjp.Discovery.Methods
