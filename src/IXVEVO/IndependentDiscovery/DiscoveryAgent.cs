@@ -6,7 +6,6 @@ using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Sdk.Core;
-using NetSNMP;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using System.Management;
 using DiscoveryWCF;

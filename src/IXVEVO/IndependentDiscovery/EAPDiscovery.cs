@@ -10,7 +10,6 @@ using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Sdk.Core;
 using System.Collections;
-using NetSNMP;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using System.Management;
 using DiscoveryWCF;

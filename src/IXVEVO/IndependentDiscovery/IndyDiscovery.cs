@@ -12,17 +12,14 @@ using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.Imaging.Wjp.Core.Framework;
 using IXVEVO.Imaging.Wjp.Discovery.Manager;
 using IXVEVO.Imaging.Wjp.Moab.Resolver;
-using IXVEVO.Imaging.Wjp.Moab.Resolver.Profile;
 using IXVEVO.Imaging.Wjp.Moab.Resolver.Methods;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi;
 using IXVEVO.Imaging.Wjp.Discovery.Methods;
-using IXVEVO.Imaging.Wjp.Privacy;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
-using IXVEVO.Imaging.Wjp.Communication.Client;
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 

@@ -1,0 +1,8 @@
+using System.Collections.ObjectModel;
+
+namespace DiscoveryWCF
+{
+    public class PrinterIdentificationTicketCollection : Collection<PrinterIdentificationTicket>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System.Collections.ObjectModel;
+
+namespace IXVEVO.IndependentDiscovery
+{
+    public class IPRangeCollection : Collection<IPRange>
+    {
+    }
+}
