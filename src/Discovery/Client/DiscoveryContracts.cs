@@ -122,8 +122,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
     public enum ListenerState
     {
         Stopped,
-        Started,
         Running,
+        Started = Running,
         Error
     }
 

@@ -464,6 +464,43 @@ namespace IXVEVO.IndependentDiscovery
         }
 
         /// <summary>
+        /// Overload method for StartDiscovery: discovers the printers at the given addresses or host names.
+        /// </summary>
+        /// <param name="discoveryId">unique discovery Id</param>
+        /// <param name="addresses">IPv4 addresses or host names</param>
+        /// <param name="dc">auth credentials required</param>
+        /// <param name="callbackObj">callbackObject</param>
+        public void StartDiscovery(Guid discoveryId, List<string> addresses, DiscoveryCredentials dc, IDiscoveryObject callbackObj)
+        {
+            Enqueue(discoveryId, new SpecifiedAddressAgent(discoveryId, addresses, dc, callbackObj, _notificationSlicingCount, _threadPoolSize, _isOneWattCheckNeeded));
+        }
+
+        /// <summary>
+        /// Finds the one printer at an IPv4 address or host name.
+        /// </summary>
+        /// <param name="discoveryId">unique discovery Id</param>
+        /// <param name="address">IPv4 address or host name</param>
+        /// <param name="dc">auth credentials required</param>
+        /// <param name="callbackObj">callbackObject</param>
+        public void QuickFind(Guid discoveryId, string address, DiscoveryCredentials dc, IDiscoveryObject callbackObj)
+        {
+            Enqueue(discoveryId, new QuickFindDiscoveryAgent(discoveryId, address, dc, callbackObj, _isOneWattCheckNeeded));
+        }
+
+        /// <summary>
+        /// Queues the request, and starts it in a new thread when no other request is queued.
+        /// </summary>
+        private void Enqueue(Guid discoveryId, IDiscoveryBase discoveryAgent)
+        {
+            MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent);
+            if (MultipleRequestsThreadSafe.Count() == 1)
+            {
+                MultipleRequestsThreadSafe.Peek();
+                ThreadUtil.FireAndForget(new StartStopDiscoveryDelegate(discoveryAgent.Discover), null);
+            }
+        }
+
+        /// <summary>
         /// Tells Indy to stop the ongoing discovery process and return a partial
         /// set of results.
         /// </summary>

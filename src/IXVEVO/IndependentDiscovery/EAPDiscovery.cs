@@ -486,6 +486,7 @@ namespace IXVEVO.IndependentDiscovery
                 result = DiscoveryResult.Failure;
                 totalCount = 0;
             }
+            _discoveryAgent.StopListeningToEvents();
             MultipleRequestsThreadSafe.OnComplete(_discoveryId);
             _discoveryAgent.SendDiscoveryComplete(_discoveryId, result, totalCount);
         }

@@ -18,6 +18,8 @@ namespace IXVEVO.IndependentDiscovery
         void StartDiscovery(Guid discoveryId, IPRangeCollection ipCollection, DiscoveryCredentials dc, IDiscoveryObject callbackObj, IDictionary<string, OidType> oidCollection, IEnumerable<string> hpSupportedDeviceModelCollection);
         void StartDiscovery(Guid discoveryId, string ldapTree, bool skipAd, int numberOfRouterHops, DiscoveryCredentials dc, IDiscoveryObject callbackObj);
         void StartDiscovery(Guid discoveryId, string ldapTree, bool skipAd, int numberOfRouterHops, DiscoveryCredentials dc, IDiscoveryObject callbackObj, IDictionary<string, OidType> oidCollection, IEnumerable<string> hpSupportedDeviceModelCollection);
+        void StartDiscovery(Guid discoveryId, List<string> addresses, DiscoveryCredentials dc, IDiscoveryObject callbackObj);
+        void QuickFind(Guid discoveryId, string address, DiscoveryCredentials dc, IDiscoveryObject callbackObj);
         void CancelDiscovery(Guid discoveryId);
         void CancelAllDiscovery();
     }

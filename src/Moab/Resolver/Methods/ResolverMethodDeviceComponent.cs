@@ -424,7 +424,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         private void SetConfigurationItem(string itemName, string value)
         {
             IConfigurable pd = ConfigurationHelper.Instance;
-            ConfigurationItemString cis = new ConfigurationItemString(itemName);
+            ConfigurationItemString cis = new ConfigurationItemString(itemName, null);
             cis.StringValue = value;
             pd.SetConfigurationItem(cis);
         }

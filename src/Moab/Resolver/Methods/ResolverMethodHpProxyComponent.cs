@@ -338,16 +338,16 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                     throw new ConfigurationException( "SetConfigDefaults() - Error trying create ConfigurationHelper." );
                 }
 
-                ConfigurationItemString timeout = new ConfigurationItemString( "DefaultSnmpTimeout", null );
+                ConfigurationItemString timeout = new ConfigurationItemString( "ResolverMethodDevice.DefaultSnmpTimeout", null );
                 timeout.StringValue = defSettings.SnmpTimeout.ToString();
 
-                ConfigurationItemString port = new ConfigurationItemString( "DefaultSnmpPort", null );
+                ConfigurationItemString port = new ConfigurationItemString( "ResolverMethodDevice.DefaultSnmpPort", null );
                 port.StringValue = defSettings.SnmpPort.ToString();
 
                 ConfigurationItemString comm = new ConfigurationItemString( "DefaultCommunityName", null );
                 comm.StringValue = defSettings.DeviceCredential.CommunityName;
 
-                ConfigurationItemString snmpRetriesItem = new ConfigurationItemString( "DefaultSnmpRetries", null );
+                ConfigurationItemString snmpRetriesItem = new ConfigurationItemString( "ResolverMethodDevice.DefaultSnmpRetries", null );
                 snmpRetriesItem.StringValue = defSettings.SnmpRetries.ToString();
 
                 config.SetConfigurationItem(timeout);
