@@ -1,0 +1,104 @@
+using System.DirectoryServices;
+using System.Linq;
+using System.Net;
+using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
+using Xunit;
+
+namespace IndependentDiscovery.Tests
+{
+    public class ActiveDirectoryTests
+    {
+        const string Port = "10389";
+        const string Root = "LDAP://127.0.0.1:" + Port + "/dc=example,dc=test";
+        const string Printers = "LDAP://127.0.0.1:" + Port + "/ou=Printers,dc=example,dc=test";
+
+        static string Name(ADObject o)
+        {
+            return o.Attributes.GetAttribute(ADAttributeType.Name).Value;
+        }
+
+        static string[] Names(ADObjectCollection objects)
+        {
+            return objects.Select(Name).OrderBy(n => n).ToArray();
+        }
+
+        [Fact]
+        public void PrintQueuesTakeTheAddressFromAnIpPortAndKeepAHostName()
+        {
+            using (new StandIn("ldap/start.sh", Port))
+            {
+                ActiveDirectoryComponent ad = new ActiveDirectoryComponent();
+                ADObjectCollection queues = ad.GetObjects(ADClassType.PrintQueue, new ADSearchFilter(Printers), null, SearchScope.Subtree);
+
+                Assert.Equal(new[] { "PRN-FRONT-DESK", "PRN-LAB-1", "PRN-OFFICE-2" }, Names(queues));
+                Assert.All(queues, q => Assert.Equal("printQueue", q.ObjectClass));
+                Assert.Equal(IPAddress.Parse("127.0.0.1"), queues.Single(q => Name(q) == "PRN-LAB-1").IpAddress);
+                Assert.Equal(IPAddress.Parse("127.0.0.2"), queues.Single(q => Name(q) == "PRN-OFFICE-2").IpAddress);
+                ADObject byHost = queues.Single(q => Name(q) == "PRN-FRONT-DESK");
+                Assert.Null(byHost.IpAddress);
+                Assert.Equal("localhost", byHost.Attributes.GetAttribute(ADAttributeType.DnsHostName).Value);
+
+                ADSearchFilter described = new ADSearchFilter(Printers);
+                described.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Description, "Lab printer"));
+                Assert.Equal(new[] { "PRN-LAB-1" }, Names(ad.GetObjects(ADClassType.PrintQueue, described, null, SearchScope.Subtree)));
+            }
+        }
+
+        [Fact]
+        public void ACredentialTheServerRefusesEndsInADException()
+        {
+            using (new StandIn("ldap/start.sh", Port))
+            {
+                Assert.Throws<ADException>(() => new ActiveDirectoryComponent().GetObjects(ADClassType.PrintQueue,
+                    new ADSearchFilter(Printers), new ActiveDirectoryCredential("DOMAIN\\user", "password"), SearchScope.Subtree));
+            }
+        }
+
+        [Fact]
+        public void GetOUsAndComputersFindTheEntriesAndNoServerEndsInADException()
+        {
+            using (new StandIn("ldap/start.sh", Port))
+            {
+                ActiveDirectoryComponent ad = new ActiveDirectoryComponent();
+                Assert.Equal(new[] { "Printers", "Sales", "Sales Printers", "Workstations" }, Names(ad.GetOUs(Root, null)));
+
+                ADObject computer = ad.GetComputer("PC0", Root, null);
+                Assert.Equal("computer", computer.ObjectClass);
+                Assert.StartsWith("PC0", Name(computer));
+                Assert.Equal("example.test", computer.Domain);
+
+                ADSearchFilter enabled = new ADSearchFilter(Root);
+                enabled.Attributes.SetAttribute(new ADAttribute(ADAttributeType.UserAccountControlDisabled, "2"));
+                Assert.Equal(new[] { "PC01", "SRV01" }, Names(ad.GetObjects(ADClassType.Computer, enabled, null, SearchScope.Subtree)));
+
+                Assert.Throws<ADException>(() => ad.GetOUs("LDAP://127.0.0.1:10388/dc=example,dc=test", null));
+            }
+        }
+
+        [Fact]
+        public void FilterJoinsDescriptionEscapesValuesAndKeepsOneAttributeOfAType()
+        {
+            ADSearchFilter filter = new ADSearchFilter();
+            filter.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Name, "old"));
+            filter.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Name, "a(b)*"));
+            Assert.Equal("(name=a\\28b\\29*)", filter.GetLdapFilterString());
+            filter.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Description, "first"));
+            Assert.Equal("(|(name=a\\28b\\29*)(description=first))", filter.GetLdapFilterString());
+        }
+
+        [Fact]
+        public void CollectionLookUpsIgnoreCaseAndMatchAnUnqualifiedName()
+        {
+            ADObject domain = new ADObject("LDAP://corp.example.com");
+            domain.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Name, "corp.example.com"));
+            ADObjectCollection objects = new ADObjectCollection { domain };
+
+            ADObject other = new ADObject("ldap://CORP.example.com");
+            other.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Name, "CORP"));
+            Assert.True(objects.ContainsAdsPath(other));
+            Assert.False(objects.ContainsName(other));
+            Assert.True(objects.ContainsNameUnqualified(other));
+            Assert.False(objects.ContainsObjectGuid(other));
+        }
+    }
+}
