@@ -294,7 +294,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                 //check if LEDM
                                 if (WSHelper.IsHPLedmDevice(originalProbeMatchEl))
                                 {
-                                    n.Debug("MultiProbeAndAdapt() - LEDM device present at ip " + ipAddress.ToString());
+                                    tracer.Debug("MultiProbeAndAdapt() - LEDM device present at ip " + ipAddress.ToString());
 
                                     probeResult.IsLEDMDevice = true;
 
@@ -317,7 +317,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                         }
                                         catch (Exception ex)
                                         {
-                                            n.Warning("MultiProbeAndAdapt() - Caught exception trying to get adapted probe match", ex);
+                                            tracer.Warning("MultiProbeAndAdapt() - Caught exception trying to get adapted probe match", ex);
                                             probeResult.IsValid = false;
                                             probeResult.AdaptedProbeMatch = null;
                                         }
@@ -327,13 +327,13 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                     // we need to verify this on the basis of a non-null model number AND a non-null NIC model
                                     if (WSHelper.GetDeviceModelFromProbeMatch(probeResult.OriginalProbeMatch.DocumentElement) != null && WSHelper.GetNicModelFromProbeMatch(probeResult.OriginalProbeMatch.DocumentElement) != null)
                                     {
-                                        n.Debug("MultiProbeAndAdapt() - non-LEDM IPG WS-Discovery compliant device present at - " + ipAddress.ToString());
+                                        tracer.Debug("MultiProbeAndAdapt() - non-LEDM IPG WS-Discovery compliant device present at - " + ipAddress.ToString());
                                         probeResult.IsValid = true;
                                         DeviceFound = true;
                                     }
                                     else
                                     {
-                                        n.Debug("MultiProbeAndAdapt() - Device Model OR/AND NIC Model are NULL - Legacy device present at " + ipAddress.ToString());
+                                        tracer.Debug("MultiProbeAndAdapt() - Device Model OR/AND NIC Model are NULL - Legacy device present at " + ipAddress.ToString());
                                     }
                                     
                             }
@@ -444,7 +444,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
             }
             catch (TimeoutException)
             {
-                n.Error("SendProbe() - Throttle timed out on IP Address: " + ipAddress.ToString());
+                tracer.Error("SendProbe() - Throttle timed out on IP Address: " + ipAddress.ToString());
                 return probeMatches;
             }
 
@@ -534,7 +534,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                                         port == 3702)
                                                     {
                                                         matchFound = true;
-                                                        n.Debug("Got a probe match for Unicast Address" + ipAddress.ToString() +
+                                                        tracer.Debug("Got a probe match for Unicast Address" + ipAddress.ToString() +
                                                             " Dst Port:" + port.ToString());
 
                                                         break;
@@ -552,7 +552,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                             }
                             catch (SocketException se)
                             {
-                                n.Debug("SendProbe() - Socket Exception caught,SocketErrorCode : " + se.SocketErrorCode);
+                                tracer.Debug("SendProbe() - Socket Exception caught,SocketErrorCode : " + se.SocketErrorCode);
                                 break;
                             }
                         }
@@ -575,7 +575,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                 //log
                 DateTime endTime = DateTime.Now;
                 TimeSpan duration = TimeSpan.FromTicks(endTime.Ticks - startTime.Ticks);
-                n.Info("SendProbe() - Total time in SendProbe is: " + duration.ToString());
+                tracer.Info("SendProbe() - Total time in SendProbe is: " + duration.ToString());
 
                 return probeMatches;
             }
@@ -650,12 +650,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                     catch (EndpointNotFoundException ex)
                     {
                         body = null;
-                        n.Debug("Get() - EndpointNotFoundException caught", ex);
+                        tracer.Debug("Get() - EndpointNotFoundException caught", ex);
                     }
                     catch (Exception ex)
                     {
                         body = null;
-                        n.Debug("Get() - Exception caught", ex);
+                        tracer.Debug("Get() - Exception caught", ex);
                     }
                 }
             }
