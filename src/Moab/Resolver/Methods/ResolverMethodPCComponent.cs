@@ -2,18 +2,12 @@ using System;
 using System.Collections.Generic;
 using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.Lldp;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Discovery.Library;
-using IXVEVO.Imaging.Wjp.Moab.Client;
-using IXVEVO.Imaging.Wjp.Moab.Library.Requests;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client.Pcconnect;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Framework.Exceptions;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Framework.Plugins;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Framework.Routing;
 using System.Collections;
 
 namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods

@@ -6,12 +6,8 @@ using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
-using IXVEVO.Imaging.Wjp.Moab.Resolver.Manager;
-using IXVEVO.Imaging.Wjp.MoabDevice.Client;
 using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
-using IXVEVO.Imaging.Wjp.Sdk.Core.Framework.Collections.Generic;
-using IXVEVO.Imaging.Wjp.Communication.Protocol.WmiDcom;
 using IXVEVO.Imaging.Wjp.Communication;
 using System.Xml.Schema;
 using System.Net.NetworkInformation;
@@ -220,7 +216,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                         {
                             //save for use by PnP
                             dNode.AdaptedProbeMatch = wsProbeResult.AdaptedProbeMatch;
-                            dNode.Uuid = IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services.WSHelper.GetDeviceIdFromAdaptedProbeMatch(wsProbeResult.AdaptedProbeMatch);
+                            dNode.Uuid = IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services.WSHelper.GetDeviceIdFromAdaptedProbeMatch(wsProbeResult.AdaptedProbeMatch.DocumentElement);
                         }
 
                         performedWSTransferGet = true;
