@@ -3,12 +3,13 @@
 # printer.conf on udp 127.0.0.1:161 (needs root for port 161).
 #   start.sh start PIDFILE            start the printer (awake), its pid in PIDFILE
 #   start.sh start PIDFILE sleeping   start the printer asleep (adds sleeping.conf)
+#   start.sh start PIDFILE twoport    a print server of two ports (adds twoport.conf)
 #   start.sh stop PIDFILE             stop it by its pid
 # State (log, persistent dir) lives in $SNMPD_DIR (default /tmp/printer-snmpd).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 dir=${SNMPD_DIR:-${TMPDIR:-/tmp}/printer-snmpd}
-pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping]}
+pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport]}
 
 stop() {
     if [ -s "$pidfile" ]; then
@@ -19,11 +20,10 @@ stop() {
     fi
 }
 
-case "$1 ${3:-}" in
-    "stop ") stop; exit 0 ;;
-    "start sleeping") conf=$here/printer.conf,$here/sleeping.conf ;;
-    "start ") conf=$here/printer.conf ;;
-    *) echo "usage: $0 start|stop PIDFILE [sleeping]" >&2; exit 2 ;;
+case "$1" in
+    stop) stop; exit 0 ;;
+    start) conf=$here/printer.conf; for variant in "${@:3}"; do conf=$conf,$here/$variant.conf; done ;;
+    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport]" >&2; exit 2 ;;
 esac
 
 if ! command -v snmpd >/dev/null 2>&1 && [ ! -x /usr/sbin/snmpd ]; then

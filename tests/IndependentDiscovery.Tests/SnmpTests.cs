@@ -19,7 +19,7 @@ namespace IndependentDiscovery.Tests
     public sealed class PrinterFixture : IDisposable
     {
         public const string SysDescr = "HP ETHERNET MULTI-ENVIRONMENT,ROM none,JETDIRECT,JD153,EEPROM JSI24090012";
-        private readonly StandIn printer = new StandIn("snmpd/start.sh");
+        private readonly StandIn printer = new StandIn("snmpd/start.sh", "twoport");
         public void Dispose() { printer.Dispose(); }
     }
 
@@ -160,7 +160,7 @@ namespace IndependentDiscovery.Tests
 
             SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(1000, 161, 3, snmp);
             resolver.IsOneWattCheckNeeded = true;
-            Assert.Equal(2, resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("public")).Count);
+            Assert.Single(resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("public")));
         }
     }
 }
