@@ -21,7 +21,7 @@ namespace IndependentDiscovery.Tests
         public StandIn(string script, params string[] args)
         {
             pidFile = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N") + ".pid");
-            Run(Path.Combine(RepoRoot, "stubs", script), "start " + pidFile + " " + string.Join(" ", args));
+            Run(Path.Combine(RepoRoot, "stubs", script), "start " + pidFile + string.Concat(Array.ConvertAll(args, a => " \"" + a + "\"")));
         }
 
         public void Dispose()

@@ -4,6 +4,10 @@ using System.Net;
 using System.Xml;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Moab.Resolver.Methods;
+using IXVEVO.Imaging.Wjp.Moabdevice.Client;
+using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using Xunit;
 
 namespace IndependentDiscovery.Tests
@@ -73,6 +77,24 @@ namespace IndependentDiscovery.Tests
             Stopwatch watch = Stopwatch.StartNew();
             Assert.Null(new NetMfp(new IPThrottle()).Probe(IPAddress.Parse("198.18.0.2")));
             Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
+        }
+
+        [Fact]
+        public void WSResolverMakesADeviceNodeOfTheProbeAndTheGet()
+        {
+            NetMfp netMfp = new NetMfp(new IPThrottle());
+            using (Printer("--manufacturer", "Maker", "--model", "Maker Printer 9", "--serial", "SN-9", "--mac", "00:11:22:33:44:55"))
+            {
+                NetworkNode node = new NetworkNode();
+                node.AddressIpv4 = Local;
+                CredentialList credentials = new CredentialList();
+                DeviceNode device = (DeviceNode)Assert.Single(new WSResolver(netMfp, netMfp, true, true, true).ResolveNode(node, ref credentials));
+                Assert.Equal("Maker", device.DeviceManufacturer);
+                Assert.Equal("Maker Printer 9", device.DeviceModel);
+                Assert.Equal("SN-9", device.SerialNum);
+                Assert.Equal("001122334455", device.AddressMac);
+                Assert.Equal("WSMAN", device.Protocol);
+            }
         }
     }
 }
