@@ -484,6 +484,12 @@ namespace IXVEVO.IndependentDiscovery
         /// <param name="callbackObj">callbackObject</param>
         public void QuickFind(Guid discoveryId, string address, DiscoveryCredentials dc, IDiscoveryObject callbackObj)
         {
+            // Refused here as the agent would refuse it, so that no request is left in the queue.
+            UriHostNameType hostNameType = Uri.CheckHostName(address);
+            if (hostNameType != UriHostNameType.IPv4 && hostNameType != UriHostNameType.Dns)
+            {
+                throw new EAPDiscoveryException("QuickFind() - Invalid ip address or hostname: " + address);
+            }
             Enqueue(discoveryId, new QuickFindDiscoveryAgent(discoveryId, address, dc, callbackObj, _isOneWattCheckNeeded));
         }
 
