@@ -4,12 +4,13 @@
 #   start.sh start PIDFILE            start the printer (awake), its pid in PIDFILE
 #   start.sh start PIDFILE sleeping   start the printer asleep (adds sleeping.conf)
 #   start.sh start PIDFILE twoport    a print server of two ports (adds twoport.conf)
+#   start.sh start PIDFILE auto       answering also at the addresses of auto.conf (adds auto.conf)
 #   start.sh stop PIDFILE             stop it by its pid
 # State (log, persistent dir) lives in $SNMPD_DIR (default /tmp/printer-snmpd).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 dir=${SNMPD_DIR:-${TMPDIR:-/tmp}/printer-snmpd}
-pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport]}
+pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto]}
 
 stop() {
     if [ -s "$pidfile" ]; then
@@ -23,7 +24,7 @@ stop() {
 case "$1" in
     stop) stop; exit 0 ;;
     start) conf=$here/printer.conf; for variant in "${@:3}"; do conf=$conf,$here/$variant.conf; done ;;
-    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport]" >&2; exit 2 ;;
+    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto]" >&2; exit 2 ;;
 esac
 
 if ! command -v snmpd >/dev/null 2>&1 && [ ! -x /usr/sbin/snmpd ]; then
@@ -32,6 +33,16 @@ fi
 snmpd=$(command -v snmpd || echo /usr/sbin/snmpd)
 
 stop
+# Listening addresses of the configuration that are not local yet (auto.conf's) go on lo, and only
+# inside a private network namespace (tools/in-netns), never in the machine's own.
+for addr in $(sed -n 's/^agentaddress //p' ${conf//,/ } | tr , '\n' | sed 's/^udp://; s/:161$//'); do
+    ip route get "$addr" 2>/dev/null | grep -q '^local ' && continue
+    if [ "$(readlink /proc/self/ns/net)" = "$(readlink /proc/1/ns/net)" ]; then
+        echo "not adding $addr to lo in the machine's own network namespace: run inside tools/in-netns" >&2
+        exit 1
+    fi
+    ip addr add "$addr/32" dev lo
+done
 # A fresh persistent dir each start, so the v3 users are created from printer.conf again.
 rm -rf "$dir/persist"
 mkdir -p "$dir/persist"
