@@ -4,12 +4,13 @@
 #   start.sh start PIDFILE            start the printer (awake), its pid in PIDFILE
 #   start.sh start PIDFILE sleeping   start the printer asleep (adds sleeping.conf)
 #   start.sh start PIDFILE twoport    a print server of two ports (adds twoport.conf)
+#   start.sh start PIDFILE pc         a PC with an HP proxy agent (pc.conf instead of printer.conf)
 #   start.sh stop PIDFILE             stop it by its pid
 # State (log, persistent dir) lives in $SNMPD_DIR (default /tmp/printer-snmpd).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 dir=${SNMPD_DIR:-${TMPDIR:-/tmp}/printer-snmpd}
-pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport]}
+pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport] [pc]}
 
 stop() {
     if [ -s "$pidfile" ]; then
@@ -22,8 +23,8 @@ stop() {
 
 case "$1" in
     stop) stop; exit 0 ;;
-    start) conf=$here/printer.conf; for variant in "${@:3}"; do conf=$conf,$here/$variant.conf; done ;;
-    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport]" >&2; exit 2 ;;
+    start) conf=$here/printer.conf; [ "${3:-}" = pc ] && conf=; for variant in "${@:3}"; do conf=${conf:+$conf,}$here/$variant.conf; done ;;
+    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport] [pc]" >&2; exit 2 ;;
 esac
 
 if ! command -v snmpd >/dev/null 2>&1 && [ ! -x /usr/sbin/snmpd ]; then

@@ -727,7 +727,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="snmpResponse">The Snmp response</param>
         private void ResolveSerialNumberForCanon(DeviceNode dNode, SnmpResults snmpResponse)
         {
-            if (SnmpResolver.DeviceIsCanon(dNode.SysDesc))
+            if (dNode.SysDesc != null && SnmpResolver.DeviceIsCanon(dNode.SysDesc))
             {
                 string serialNumberForCanon = this.GetOidValue(dNode, "1.3.6.1.4.1.1602.1.2.1.4");
                 if (!string.IsNullOrEmpty(serialNumberForCanon))
