@@ -5,12 +5,13 @@
 #   start.sh start PIDFILE sleeping   start the printer asleep (adds sleeping.conf)
 #   start.sh start PIDFILE twoport    a print server of two ports (adds twoport.conf)
 #   start.sh start PIDFILE auto       answering also at the addresses of auto.conf (adds auto.conf)
+#   start.sh start PIDFILE pc         a PC with an HP proxy agent (pc.conf instead of printer.conf)
 #   start.sh stop PIDFILE             stop it by its pid
 # State (log, persistent dir) lives in $SNMPD_DIR (default /tmp/printer-snmpd).
 set -eu
 here=$(cd "$(dirname "$0")" && pwd)
 dir=${SNMPD_DIR:-${TMPDIR:-/tmp}/printer-snmpd}
-pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto]}
+pidfile=${2:?usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto] [pc]}
 
 stop() {
     if [ -s "$pidfile" ]; then
@@ -23,8 +24,8 @@ stop() {
 
 case "$1" in
     stop) stop; exit 0 ;;
-    start) conf=$here/printer.conf; for variant in "${@:3}"; do conf=$conf,$here/$variant.conf; done ;;
-    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto]" >&2; exit 2 ;;
+    start) conf=$here/printer.conf; [ "${3:-}" = pc ] && conf=; for variant in "${@:3}"; do conf=${conf:+$conf,}$here/$variant.conf; done ;;
+    *) echo "usage: $0 start|stop PIDFILE [sleeping] [twoport] [auto] [pc]" >&2; exit 2 ;;
 esac
 
 if ! command -v snmpd >/dev/null 2>&1 && [ ! -x /usr/sbin/snmpd ]; then
