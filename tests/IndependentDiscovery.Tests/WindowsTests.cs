@@ -89,7 +89,7 @@ namespace IndependentDiscovery.Tests
         {
             Environment.SetEnvironmentVariable("WMI_STANDIN_DIR", Path.Combine(StandIn.RepoRoot, "stubs", "wmi"));
             // WMI is skipped unless asked for; no web-services printer answers here, so its probes are skipped.
-            ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("ResolverMethodPC.SkipWMI", null) { StringValue = "no" });
+            ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("SkipWMI", null) { StringValue = "no" });
             ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("SkipWS", null) { StringValue = "yes" });
             NetworkNodeCollection nodes = new NetworkNodeCollection { new NetworkNode("127.0.0.1") };
             return new Run(new DiscoverySettingsSpecifiedAddress(nodes, typeof(DeviceID)), new WmiCredential("admin", password, "EXAMPLE"));

@@ -24,7 +24,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         public static string COMPONENT_NAME = "ResolverMethodPC";
 
         private const string SkipProxyString = "SkipProxy";
-        private const string SkipWMIString = "ResolverMethodPC.SkipWMI";
+        private const string SkipWMIString = "SkipWMI";
         private const string SkipWSString = "SkipWS";
         private ResolverMethodHpProxyComponent hpProxyResolver;
         private ResolverMethodWmiComponent wmiResolver;
