@@ -98,17 +98,26 @@ namespace IndependentDiscovery.Tests
         [Fact]
         public void WmiResolvesAPcConnectedPrinterPerPortAndNoneWithAWrongPassword()
         {
-            Run run = Wmi("secret");
-            Assert.Equal(DiscoveryResult.Success, run.Result);
-            PcConnectedDeviceNode[] printers = run.Devices.Cast<PcConnectedDeviceNode>().OrderBy(p => p.DirectConnectPort.Name).ToArray();
-            Assert.Equal(new[] { "DOT4_001", "LPT1", "USB001" }, printers.Select(p => p.DirectConnectPort.Name).ToArray());
-            Assert.All(printers, p => Assert.Equal("001A2B3C4D5E", p.AddressMac));
-            Assert.All(printers, p => Assert.Equal("127.0.0.1", p.AddressIpv4.ToString()));
-            Assert.All(printers, p => Assert.Equal("localhost", p.Hostname));
+            try
+            {
+                Run run = Wmi("secret");
+                Assert.Equal(DiscoveryResult.Success, run.Result);
+                PcConnectedDeviceNode[] printers = run.Devices.Cast<PcConnectedDeviceNode>().OrderBy(p => p.DirectConnectPort.Name).ToArray();
+                Assert.Equal(new[] { "DOT4_001", "LPT1", "USB001" }, printers.Select(p => p.DirectConnectPort.Name).ToArray());
+                Assert.All(printers, p => Assert.Equal("001A2B3C4D5E", p.AddressMac));
+                Assert.All(printers, p => Assert.Equal("127.0.0.1", p.AddressIpv4.ToString()));
+                Assert.All(printers, p => Assert.Equal("localhost", p.Hostname));
 
-            Run denied = Wmi("wrong");
-            Assert.Equal(DiscoveryResult.Success, denied.Result);
-            Assert.Empty(denied.Devices);
+                Run denied = Wmi("wrong");
+                Assert.Equal(DiscoveryResult.Success, denied.Result);
+                Assert.Empty(denied.Devices);
+            }
+            finally
+            {
+                // Back to the defaults, for the tests of PC-connected devices.
+                ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("SkipWMI", null) { StringValue = "yes" });
+                ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("SkipWS", null) { StringValue = "no" });
+            }
         }
 
         [Fact]
