@@ -2,7 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IXVEVO.IndependentDiscovery;
+using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
+using IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
+using IXVEVO.Imaging.Wjp.Communication.Throttle;
+using IXVEVO.Imaging.Wjp.Core.Framework;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Moab.Resolver.Methods;
+using IXVEVO.Imaging.Wjp.Moabdevice.Client;
 using Xunit;
 
 namespace IndependentDiscovery.Tests
@@ -58,6 +65,27 @@ namespace IndependentDiscovery.Tests
                 var tickets = Discover(true).Tickets.OrderBy(t => t.SerialNumber).ToList();
                 Assert.Equal(new[] { "DEV_HP_LEDM_PROXY", "DEV_HP_PROXY" }, tickets.Select(t => t.DeviceType));
                 Assert.Equal(new[] { "EXPC000001", "EXPC000002" }, tickets.Select(t => t.SerialNumber));
+            }
+        }
+
+        [Fact]
+        public void TheProxyResolverAsksAtTheSnmpPortOfNewDefaultSettings()
+        {
+            using (new StandIn("snmpd/start.sh", "pc"))
+            {
+                EventRouter router = new EventRouter();
+                ResolverMethodHpProxyComponent proxy = new ResolverMethodHpProxyComponent(new Snmp(router, new IPThrottle(), new DnsComponent()), router, null);
+                ResolverSettings saved = proxy.DefaultSettings;
+                Assert.NotNull(proxy.ResolveNode(new NetworkNode("127.0.0.1"), null));
+                try
+                {
+                    proxy.DefaultSettings = new ResolverSettingsDevice { SnmpPort = 1161, SnmpTimeout = 300 };
+                    Assert.Null(proxy.ResolveNode(new NetworkNode("127.0.0.1"), null));
+                }
+                finally
+                {
+                    proxy.DefaultSettings = saved;
+                }
             }
         }
     }

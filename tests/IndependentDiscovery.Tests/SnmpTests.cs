@@ -86,6 +86,13 @@ namespace IndependentDiscovery.Tests
             }
         }
 
+        [Fact]
+        public void AStringValueThatStartsWithItsEncodingMarkerKeepsOneMarker()
+        {
+            Assert.Equal(new byte[] { 0x01, 0x15, (byte)'A' }, new SnmpVar(SysDescrOid, SnmpValueType.OctetString, "\u0001\u0015A").ValueBytes);
+            Assert.Equal(new byte[] { 0xFD, 0xE8, (byte)'A' }, new SnmpVar(SysDescrOid, SnmpValueType.OctetString, "\u00FD\u00E8A").ValueBytes);
+        }
+
         private NetworkNodeCollection Resolve(Func<SnmpNetworkDeviceResolver, NetworkNode, NetworkNodeCollection> resolve)
         {
             return resolve(new SnmpNetworkDeviceResolver(1000, 161, 3, snmp), new NetworkNode("127.0.0.1"));
@@ -115,6 +122,31 @@ namespace IndependentDiscovery.Tests
             SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(300, 161, 1, snmp);
             Exception e = Assert.Throws<DiscoveryException>(() => resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("private")));
             Assert.IsType<SnmpTimeoutException>(e.InnerException);
+        }
+
+        /// <summary>
+        /// A device that leaves the first request unanswered, as a slow one does.
+        /// </summary>
+        private class FirstRequestUnanswered : ISnmp
+        {
+            private readonly ISnmp snmp;
+            private bool asked;
+            public FirstRequestUnanswered(ISnmp snmp) { this.snmp = snmp; }
+            public int MaxConcurrentOids { get { return snmp.MaxConcurrentOids; } set { snmp.MaxConcurrentOids = value; } }
+            public byte[] CreateEncodedSnmpPacket(SnmpVar var, SnmpRequestType type, SnmpVersionType version, string communityName) { return snmp.CreateEncodedSnmpPacket(var, type, version, communityName); }
+            public SnmpResults SnmpRequest(BaseSnmpArgs args)
+            {
+                if (asked) return snmp.SnmpRequest(args);
+                asked = true;
+                throw new SnmpTimeoutException();
+            }
+        }
+
+        [Fact]
+        public void ResolveNodeV1WithoutOidsFallsBackWhenTheFirstRequestTimesOut()
+        {
+            SnmpNetworkDeviceResolver resolver = new SnmpNetworkDeviceResolver(1000, 161, 3, new FirstRequestUnanswered(snmp));
+            Assert.Empty(resolver.ResolveNodeV1(new NetworkNode("127.0.0.1"), new SnmpV1GetCredential("public")));
         }
 
         [Fact]

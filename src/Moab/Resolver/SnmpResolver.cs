@@ -340,7 +340,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             if (sysServVar != null && sysServVar.Value != null)
             {
                 sysServices = sysServVar.Value.ToString().ToLower();
-                if (!hpSupportedDeviceModelCollection.Select(deviceModel => deviceModel.ToLower()).Contains(sysServices))
+                if (hpSupportedDeviceModelCollection == null || !hpSupportedDeviceModelCollection.Select(deviceModel => deviceModel.ToLower()).Contains(sysServices))
                 {
                     nodeCol = ResolveOidsValue(response, node, snmpCred, oidCollection, hpSupportedDeviceModelCollection);
                 }
@@ -1164,7 +1164,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="dNode">Device node to be resolved</param>        
         private void ResolveNicManufacturer(DeviceNode dNode)
         {
-            if (SnmpResolver.DeviceIsJetDirect(dNode.SysDesc))
+            if (dNode.SysDesc != null && SnmpResolver.DeviceIsJetDirect(dNode.SysDesc))
             {
                 dNode.NicManufacturer = Manufacturer.HP.ToString();
             }
@@ -1703,7 +1703,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 return;
             }
 
-            if (dNode.DeviceType == "PTR_CLASS_SCANNER" || (dNode.DeviceType == DeviceType.DEV_HP_PROXY.ToString() && dNode.DeviceClass == DeviceClass.PTR_CLASS_SCANNER.ToString()))
+            if (dNode.DeviceType == DeviceType.DEV_HP_SCANNER.ToString() || (dNode.DeviceType == DeviceType.DEV_HP_PROXY.ToString() && dNode.DeviceClass == DeviceClass.PTR_CLASS_SCANNER.ToString()))
             {
                 SnmpVar scannerVar = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.5.1.3.1.4.0", response);
                 if (scannerVar != null && scannerVar.Value != null)

@@ -782,10 +782,10 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                 case SnmpVariableType.OctetString:
                     {
                         SnmpOctetStringVariable strVar = variable as SnmpOctetStringVariable;
-                        // OIDs whose text starts with HPEnterpriseOid are re-decoded, and the
+                        // OIDs under HPEnterpriseOid (its text and a dot) are re-decoded, and the
                         // decoded text and bytes overwrite the library variable before they are
                         // copied out.
-                        if (strVar.ObjectIdentifier.ToString().StartsWith(HPEnterpriseOid))
+                        if (strVar.ObjectIdentifier.ToString().StartsWith(HPEnterpriseOid + "."))
                         {
                             HPProprietaryOctetString hpPropStr = HPProprietaryOctetString.Create(variable as SnmpOctetStringVariable);
                             strVar.Value = hpPropStr.ToString();

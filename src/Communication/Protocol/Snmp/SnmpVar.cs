@@ -54,13 +54,13 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                 {
                     if (val.StartsWith("\x01\x15"))
                     {
-                        // Roman8 string with IXVEVO bytes
-                        this.valueBytes = ConverStringToRoman8OctetString(val, true);
+                        // Roman8 string with IXVEVO bytes already in place
+                        this.valueBytes = ConverStringToRoman8OctetString(val, false);
                     }
                     else if (val.StartsWith("ýè"))
                     {
-                        // UTF7 string with IXVEVO bytes.
-                        this.valueBytes = ConvertUTF7StringToBytes(val, true);
+                        // UTF7 string with IXVEVO bytes: encode the text after them and put them back.
+                        this.valueBytes = ConvertUTF7StringToBytes(val.Substring(2), true);
                     }
                     else
                     {
@@ -312,7 +312,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
             byte[] uBytes;
             if (addHPBytes)
             {
-                uBytes = Encoding.UTF7.GetBytes("ýè" + uString);
+                // the marker is the two bytes 0xFD 0xE8 (code page 65000), not UTF7 text
+                byte[] textBytes = Encoding.UTF7.GetBytes(uString);
+                uBytes = new byte[textBytes.Length + 2];
+                uBytes[0] = 0xFD;
+                uBytes[1] = 0xE8;
+                textBytes.CopyTo(uBytes, 2);
             }
             else
             {

@@ -19,6 +19,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         private static ITracer Tracer = null;
         
         private SnmpHpProxyResolver snmpResolver;
+        private ISnmp iSnmp;
         
         private IEventRouter iEventRouter;                    // SDK EventRouter
         private IDiscoveryManager iDiscoveryManager = null;
@@ -34,6 +35,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
 
             this.iEventRouter = iEventRouter;
             this.iDiscoveryManager = iDiscoveryManager;
+            this.iSnmp = iSnmp;
             snmpResolver = new SnmpHpProxyResolver(defSettings.SnmpTimeout, defSettings.SnmpPort, defSettings.SnmpRetries, iSnmp);
         }
 
@@ -52,6 +54,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                 defSettings = valueDevice; 
 
                 this.SetConfigDefaults(); 
+                snmpResolver = new SnmpHpProxyResolver(defSettings.SnmpTimeout, defSettings.SnmpPort, defSettings.SnmpRetries, iSnmp);
             }
         }
         
@@ -95,9 +98,9 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                         new EventDiscoverySnmpPcConnectedDeviceResolved(rnode, ValidCreds);
                     
                     string tracerString = "ResolveNode() - PC Connected Device Node Resolved: ";
-                    Tracer.Debug( tracerString + rnode.ToString() );
                     if (rnode.DeviceModel != null)
-                        tracerString += rnode.DeviceModel;
+                        tracerString += rnode.DeviceModel + " ";
+                    Tracer.Debug( tracerString + rnode.ToString() );
 
                     try
                     {

@@ -82,12 +82,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             if (snmpV1Cred == null)
             {
                 args = new SnmpPcArgs(ipv4Addr, command);
-                args.Port = this.snmpPort;
             }
             else
             {
                 args = new SnmpPcArgs(ipv4Addr, command, snmpV1Cred.CommunityName);
             }
+            args.Port = this.snmpPort;
             args.Timeout = this.timeout;
             args.Retries = this.snmpRetries;
             args.Address.JDExPortNumber = (JetDirectPort)devicePort;
