@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Discovery.Methods;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.IndependentDiscovery;
 using Xunit;
@@ -100,6 +101,38 @@ namespace IndependentDiscovery.Tests
             Thread.Sleep(1000);
             Assert.False(Bound(427));
             Assert.False(Bound(3702));
+        }
+
+        [Fact]
+        public void AMessageOnWhichOneSubscriberLeavesStillReachesTheOthers()
+        {
+            const int port = 3799;
+            BaseWsDiscoveryListener listener = BaseWsDiscoveryListener.Instance;
+            string first = null;
+            List<string> others = new List<string>();
+            listener.Subscribe("once", port, (m, a) => { Interlocked.CompareExchange(ref first, Encoding.ASCII.GetString(m), null); listener.Unsubscribe("once", port); });
+            listener.Subscribe("other", port, (m, a) => { lock (others) others.Add(Encoding.ASCII.GetString(m)); });
+            try
+            {
+                using (UdpClient client = new UdpClient(new IPEndPoint(Local, 0)))
+                {
+                    // the listener thread binds the port on its own: send until a message arrives
+                    for (int i = 0; i < 50 && first == null; i++)
+                    {
+                        byte[] message = Encoding.ASCII.GetBytes("m" + i);
+                        client.Send(message, message.Length, new IPEndPoint(Local, port));
+                        Thread.Sleep(200);
+                    }
+                }
+                Thread.Sleep(500);
+                Assert.NotNull(first);
+                lock (others) Assert.Contains(first, others);
+            }
+            finally
+            {
+                listener.Unsubscribe("once", port);
+                listener.Unsubscribe("other", port);
+            }
         }
     }
 }

@@ -51,6 +51,8 @@ namespace IndependentDiscovery.Tests
             using (Printer("--no-vendor-extension"))
             {
                 Assert.False(Assert.Single(netMfp.MultiProbeAndAdapt(Local, null, true, true, false, true)).IsValid);
+                // a given match, no device found on the first of both ports: it is checked and returned once
+                Assert.False(Assert.Single(netMfp.MultiProbeAndAdapt(Local, netMfp.Probe(Local), true, true, true, true)).IsValid);
             }
         }
 

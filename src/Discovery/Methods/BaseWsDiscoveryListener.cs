@@ -218,7 +218,14 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 return;
             }
 
-            foreach (ProcessMessage callback in this.subscriptions[data.Port].Values)
+            // a copy taken under the lock, as other threads may subscribe or unsubscribe meanwhile
+            List<ProcessMessage> callbacks;
+            lock (syncRoot)
+            {
+                callbacks = new List<ProcessMessage>(this.subscriptions[data.Port].Values);
+            }
+
+            foreach (ProcessMessage callback in callbacks)
             {
                 try
                 {
@@ -305,6 +312,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
         {
             if (disposing)
             {
+                // close the listener threads and their sockets first
+                Stop();
+
                 if (this.workerThreadPool != null)
                 {
                     this.workerThreadPool.Dispose();

@@ -255,7 +255,16 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 SetDiscoveryState(MethodState.Running);
 
                 Tracer.Debug("StartDiscovery - " + DateTime.Now.ToString() + " Start WsDiscovery Method.");
-                nodes = wsDiscovery.Start();
+                try
+                {
+                    nodes = wsDiscovery.Start();
+                }
+                catch
+                {
+                    // a failed run does not stay Running
+                    SetDiscoveryState(MethodState.Stopped);
+                    throw;
+                }
                 Tracer.Debug("StartDiscovery - " + DateTime.Now.ToString() + " End WsDiscovery Method.");
                 if (nodes != null && nodes.Count > 0)
                 {
@@ -332,10 +341,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
         {
             if (disposing)
             {
-               OnStop();
-    
                 if (wsListener != null)
                 {
+                    OnStop();
                     wsListener.Dispose();
                     wsListener = null;
                 }

@@ -160,7 +160,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 ManagedUnitType = typeof(MuiID),
                 ProbeMatch = probeMatch
             };
-            return node;
+            return node.AddressIpv4 != null ? node : null;
         }
 
     }

@@ -226,6 +226,8 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
             foreach (int portToProbe in ports)
             {
                 DateTime probeStart, probeEnd, adaptStart, adaptEnd;
+                // results of earlier ports are done; only this port's are checked below
+                int firstNewResult = ProbeResults.Count;
 
                 if (originalProbeMatch == null) // if we don't have an open discovery result, get one via probing
                 {
@@ -246,7 +248,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                         }
                     }
                 }
-                else // we have it open - just use it
+                else if (firstNewResult == 0) // we have it open - just use it, once for all ports
                 {
                     WSProbeResult myResult = new WSProbeResult();
                     myResult.ProbeTime = System.TimeSpan.MaxValue;
@@ -257,7 +259,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                 }
 
                 Boolean DeviceFound = false;
-                foreach (WSProbeResult probeResult in ProbeResults)
+                foreach (WSProbeResult probeResult in ProbeResults.Skip(firstNewResult))
                 {
                     if (probeResult.OriginalProbeMatch != null)
                     {
@@ -392,6 +394,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
             }
             catch (XmlException)
             {
+                result = null;
             }
 
             return result;
@@ -496,9 +499,9 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                 EndPoint receiverEP = (receiverEndPoint as EndPoint);
 
                                 //----------------------- Receive function call is BLOCKING
-                                socket.ReceiveFrom(receiveBuffer, ref receiverEP);
+                                int received = socket.ReceiveFrom(receiveBuffer, ref receiverEP);
 
-                                String probeMatchString = Encoding.UTF8.GetString(receiveBuffer);
+                                String probeMatchString = Encoding.UTF8.GetString(receiveBuffer, 0, received);
 
                                 if (probeMatchString == null)
                                     continue;

@@ -171,6 +171,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
 						break;
 					}
 				}
+
+				// no IPv4 address in the list
+				if (uri.HostNameType != UriHostNameType.IPv4)
+				{
+					return null;
+				}
 			}
 
 			if (refParamList != null && refParamList.Count > 0)
@@ -492,7 +498,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
 			}
 
 			var innerProxiedFlag = xmlElement.InnerXml;
-			if (innerProxiedFlag != null && bool.Parse(innerProxiedFlag))
+			if (innerProxiedFlag != null && (innerProxiedFlag.Trim() == "1" || innerProxiedFlag.Trim().Equals("true", StringComparison.OrdinalIgnoreCase)))
 			{
 				return true;
 			}
