@@ -1,6 +1,11 @@
+using System;
 using System.DirectoryServices;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using Xunit;
 
@@ -99,6 +104,24 @@ namespace IndependentDiscovery.Tests
             Assert.False(objects.ContainsName(other));
             Assert.True(objects.ContainsNameUnqualified(other));
             Assert.False(objects.ContainsObjectGuid(other));
+        }
+
+        [Fact]
+        public void SettingsReadBackWithTheirSearchRootTypeAndNothingElseIsReadAsSettings()
+        {
+            ADSearchContainerCollection containers = new ADSearchContainerCollection {
+                new ADSearchContainer(new ADSearchFilter(Printers), ADClassType.PrintQueue, SearchScope.Subtree) };
+            DiscoverySettingsActiveDirectory read = (DiscoverySettingsActiveDirectory)DiscoverySettings.Deserialize(
+                new DiscoverySettingsActiveDirectory(containers, ADClassType.OU, typeof(ADObject)).Serialize());
+            Assert.Equal(ADClassType.OU, read.SearchRootType);
+            Assert.Equal(Printers, Assert.Single(read.Containers).SearchFilter.SearchRoot);
+            Assert.Equal(typeof(ADObject), read.ManagedUnitType);
+
+            using (MemoryStream other = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(other, new Version(1, 2));
+                Assert.Throws<SerializationException>(() => DiscoverySettings.Deserialize(Convert.ToBase64String(other.ToArray())));
+            }
         }
     }
 }

@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Xml;
 using IXVEVO.IndependentDiscovery;
+using IXVEVO.Imaging.Wjp.Discovery.Library;
+using IpRange = IXVEVO.Imaging.Wjp.Discovery.Client.IpRange;
+using NetworkNode = IXVEVO.Imaging.Wjp.Discovery.Client.NetworkNode;
+using NetworkNodeCollection = IXVEVO.Imaging.Wjp.Discovery.Client.NetworkNodeCollection;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using log4net.Appender;
 using log4net.Config;
@@ -47,6 +52,23 @@ namespace IndependentDiscovery.Tests
             Assert.Equal("001B78AABBCC", ticket.MacAddress);
             Assert.Equal("127.0.0.1", ticket.IPv4Address);
             Assert.Equal(id, ticket.DiscoveryID);
+        }
+
+        [Fact]
+        public void IpRangeWalksTheAddressesLastGivenAndEqualsLeavesTheWalkAlone()
+        {
+            IpRange range = new IpRange(IPAddress.Parse("10.0.0.1"), IPAddress.Parse("10.0.0.3"));
+            range.StartAddress = "10.0.0.2";
+            range.EndAddress = "10.0.0.5";
+            Assert.Equal(4, range.Count);
+
+            IpRange same = new IpRange(IPAddress.Parse("10.0.0.2"), IPAddress.Parse("10.0.0.5"));
+            Assert.True(range.MoveNext());
+            Assert.True(range.Equals(same));
+            Assert.True(range.MoveNext());
+            Assert.Equal(IPAddress.Parse("10.0.0.3"), range.Current);
+            Assert.True(same.MoveNext());
+            Assert.Equal(IPAddress.Parse("10.0.0.2"), same.Current);
         }
 
         [Fact]
@@ -124,6 +146,22 @@ namespace IndependentDiscovery.Tests
                 Assert.Equal(DiscoveryResult.Success, recorder.Wait().Result);
                 Assert.Equal("127.0.0.1", Assert.Single(recorder.Tickets).IPv4Address);
             }
+        }
+
+        [Fact]
+        public void NodeLookUpsFindAReplacedNodeAndPassNodesWithoutAName()
+        {
+            NetworkNodeCollection nodes = new NetworkNodeCollection { new NetworkNode("192.0.2.1") };
+            NetworkNode replacement = new NetworkNode("192.0.2.2");
+            nodes[0] = replacement;
+            Assert.Same(replacement, nodes.NodeOfIPv4Address(new NetworkNode("192.0.2.2")));
+            Assert.Null(nodes.NodeOfIPv4Address(new NetworkNode("192.0.2.1")));
+
+            Database table = new Database();
+            table.AddNetworkNode(new NetworkNode("192.0.2.1"));
+            NetworkNode named = new NetworkNode("192.0.2.2") { Hostname = "printer01" };
+            table.AddNetworkNode(named);
+            Assert.Same(named, table.FindByHostname("PRINTER01"));
         }
 
         [Fact]

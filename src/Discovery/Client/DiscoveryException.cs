@@ -65,6 +65,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
             :base (message, innerException)
         {
         }
+
+        protected InvalidAddressException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
     }
     #endregion
 
@@ -90,6 +95,13 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         protected DiscoveryIpRangeInvalidAddressException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            address = (System.Net.IPAddress)info.GetValue("Address", typeof(System.Net.IPAddress));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("Address", address);
         }
     }
     #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -63,6 +64,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
             {
                 ms = new MemoryStream(Convert.FromBase64String(data));
                 BinaryFormatter bf = new BinaryFormatter();
+                bf.Binder = new SettingsBinder();
                 set = (DiscoverySettings)bf.Deserialize(ms);           
             }
             finally
@@ -82,6 +84,32 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
             info.AddValue("ManagedUnitType", ManagedUnitType);
         }
 
+        /// <summary>
+        /// Binds only the types that settings are made of: this library's types, enums, lists of
+        /// them and the holder of a Type value. Any other type ends the read.
+        /// </summary>
+        private sealed class SettingsBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName, true);
+                if (!IsSettingsType(type))
+                {
+                    throw new SerializationException("Type not allowed in discovery settings: " + typeName);
+                }
+                return type;
+            }
+
+            private static bool IsSettingsType(Type type)
+            {
+                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                {
+                    return IsSettingsType(type.GetGenericArguments()[0]);
+                }
+                return type.Assembly == typeof(DiscoverySettings).Assembly || type.IsEnum ||
+                       (type.Assembly == typeof(object).Assembly && type.FullName == "System.UnitySerializationHolder");
+            }
+        }
 
     }
 }

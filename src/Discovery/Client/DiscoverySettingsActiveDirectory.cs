@@ -59,6 +59,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         {
             if (si == null) return;
             containers = (ADSearchContainerCollection)si.GetValue("Containers", typeof(ADSearchContainerCollection));
+            searchRootType = (ADClassType)si.GetValue("SearchRootType", typeof(ADClassType));
         }
 
         [SecurityPermissionAttribute(SecurityAction.LinkDemand, Flags = SecurityPermissionFlag.SerializationFormatter)]
@@ -66,6 +67,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         {
             base.GetObjectData(info, context);
             info.AddValue("Containers", containers);
+            info.AddValue("SearchRootType", searchRootType);
         }
     }
 }

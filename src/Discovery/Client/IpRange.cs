@@ -37,10 +37,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
             set
             {
                 startAddressStr = value;
-                if (startAddress == null)
-                {
-                    startAddress = IPAddress.Parse(startAddressStr);
-                }
+                startAddress = IPAddress.Parse(startAddressStr);
             }
         }
 
@@ -54,10 +51,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
             set
             {
                 endAddressStr = value;
-                if (endAddress == null)
-                {
-                    endAddress = IPAddress.Parse(endAddressStr);
-                }
+                endAddress = IPAddress.Parse(endAddressStr);
             }
         }
 
@@ -249,11 +243,15 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
                 return false;
             }
 
-            while( MoveNext() )
+            // Copies walk the ranges, so neither range's own iteration moves.
+            IpRange mine = (IpRange)MemberwiseClone(), other = (IpRange)obj.MemberwiseClone();
+            mine.Reset();
+            other.Reset();
+            while( mine.MoveNext() )
             {
-                obj.MoveNext();
+                other.MoveNext();
 
-                if (!((IPAddress)this.Current).Equals((IPAddress)obj.Current))
+                if (!((IPAddress)mine.Current).Equals((IPAddress)other.Current))
                 {
                     return false;
                 }

@@ -45,7 +45,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         /// <returns>Hashcode of this instance.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Count;
         }
     }
 }

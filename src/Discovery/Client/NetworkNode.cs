@@ -48,7 +48,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
                 {
                     sb.Append(obj.ToString());
 
-                    if (++count > 10) break;
+                    if (++count >= 10) break;
                 }
             }
 

@@ -28,12 +28,28 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         protected override void RemoveItem(int index)
         {
             if (this[index] != null && this[index].AddressIpv4 != null &&
-                ipV4Hash.ContainsKey(this[index].AddressIpv4))
+                ipV4Hash.ContainsKey(this[index].AddressIpv4) && ipV4Hash[this[index].AddressIpv4] == this[index])
             {
                 ipV4Hash.Remove(this[index].AddressIpv4);
             }
 
             base.RemoveItem(index);
+        }
+
+        protected override void SetItem(int index, NetworkNode item)
+        {
+            if (this[index] != null && this[index].AddressIpv4 != null &&
+                ipV4Hash.ContainsKey(this[index].AddressIpv4) && ipV4Hash[this[index].AddressIpv4] == this[index])
+            {
+                ipV4Hash.Remove(this[index].AddressIpv4);
+            }
+
+            base.SetItem(index, item);
+
+            if (item != null && item.AddressIpv4 != null && !ipV4Hash.ContainsKey(item.AddressIpv4))
+            {
+                ipV4Hash.Add(item.AddressIpv4, item);
+            }
         }
         
         /// <summary>
@@ -58,7 +74,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
 
             for (int i = 0; i < Count; i++)
             {
-                if (!this[i].Equals(nodes2[i]))
+                if (this[i] == null || nodes2[i] == null ? this[i] != nodes2[i] : !this[i].Equals(nodes2[i]))
                 {
                     isEqual = false;
                     break;
@@ -73,7 +89,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Client
         /// <returns>Hashcode of this instance.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Count;
         }
 
 

@@ -133,7 +133,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Library
                 {
                     // Both sides are upper-cased, so "Printer01" and "PRINTER01" match. If several
                     // nodes share a name, the first in dictionary enumeration order is returned.
-                    if(node.Hostname.ToUpper().Equals(hostname.ToUpper()))
+                    // A node without a host name matches no name.
+                    if(node.Hostname != null && node.Hostname.ToUpper().Equals(hostname.ToUpper()))
                     {
                         return node;
                     }

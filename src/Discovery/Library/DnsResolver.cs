@@ -235,10 +235,10 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Library
                     {
                         string[] hostnameSplits = receiverHost.HostName.Split(new char[] { '.' });
                         string hostnameWithNoDNSSuffix = hostnameSplits[0];
-                        // The result is dropped when the local name from IDns.GetHostName starts
-                        // with the first label of the resolved name. For example, a resolved
-                        // "scan01.sub" with local name "scan01" or "scan01b" returns null.
-                        if (!Dns.GetHostName().StartsWith(hostnameWithNoDNSSuffix))
+                        // The result is dropped when the first label of the local name from
+                        // IDns.GetHostName equals the first label of the resolved name. For example,
+                        // a resolved "scan01.sub" with local name "scan01" returns null.
+                        if (!Dns.GetHostName().Split(new char[] { '.' })[0].Equals(hostnameWithNoDNSSuffix))
                         {
                             hostname = receiverHost.HostName;
                         }
