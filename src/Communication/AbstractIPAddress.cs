@@ -113,5 +113,19 @@ namespace IXVEVO.Imaging.Wjp.Communication
             if (other.JDExPortNumber != this.JDExPortNumber) return false;
             return other.ipAddress.Equals(this.ipAddress);
         }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as AbstractIPAddress);
+        }
+
+        /// <summary>
+        /// Equal addresses give equal hash codes, so they can be keys in a dictionary or set.
+        /// </summary>
+        /// <returns>int</returns>
+        public override int GetHashCode()
+        {
+            return this.ipAddress.GetHashCode() ^ (int)this.JDExPortNumber;
+        }
     }
 }

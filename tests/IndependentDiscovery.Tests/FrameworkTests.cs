@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
@@ -79,6 +80,69 @@ namespace IndependentDiscovery.Tests
         }
 
         [Fact]
+        public void AnElementItemKeepsTheValueElementsOfItsContent()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<list><value>a</value></list>");
+            ConfigurationItemElement item = new ConfigurationItemElement { Name = "Tests.Element", UserID = "user", Element = doc.DocumentElement };
+            ConfigurationItemElement read = new ConfigurationItemElement();
+            read.FromPropertyXmlElement(item.ToPropertyXmlElement(doc));
+            Assert.Equal("<list><value>a</value></list>", read.Element.OuterXml);
+            Assert.Equal("user", read.UserID);
+        }
+
+        static void EditConfigurationFile(Action<XmlElement> edit)
+        {
+            string file = DirectoryFinder.GetDynamicConfigDirectory("DiscoverySettings.config.xml");
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            edit(doc.DocumentElement);
+            doc.Save(file);
+            ConfigurationHelper.Instance.UpdateConfigurationItems();
+        }
+
+        static void RemoveProperty(XmlElement root, string name)
+        {
+            foreach (XmlElement property in root.SelectNodes("property[@name='" + name + "']"))
+            {
+                root.RemoveChild(property);
+            }
+        }
+
+        [Fact]
+        public void AnItemDeletedFromTheConfigurationFileIsGoneAfterAnUpdate()
+        {
+            ConfigurationHelper.Instance.SetConfigurationItem(new ConfigurationItemString("Tests.Deleted", null) { StringValue = "x" });
+            EditConfigurationFile(root => RemoveProperty(root, "Tests.Deleted"));
+            Assert.Null(ConfigurationHelper.Instance.GetConfigurationItem("Tests.Deleted"));
+        }
+
+        [Theory]
+        [InlineData("<type>Tests.NoSuchType</type><value>x</value>")]
+        [InlineData("<type>IXVEVO.Imaging.Wjp.Sdk.Core.Framework.ConfigurationItemElement</type><value>text, no element</value>")]
+        [InlineData("<value>no type</value>")]
+        public void AnItemTheConfigurationFileHoldsButCannotBeReadStopsWritesThatWouldDropIt(string content)
+        {
+            ConfigurationItemString other = new ConfigurationItemString("Tests.Other", null) { StringValue = "x" };
+            ConfigurationHelper.Instance.SetConfigurationItem(other);
+            try
+            {
+                EditConfigurationFile(root =>
+                {
+                    XmlElement property = (XmlElement)root.AppendChild(root.OwnerDocument.CreateElement("property"));
+                    property.SetAttribute("name", "Tests.Unreadable");
+                    property.InnerXml = content;
+                });
+                Assert.Throws<ConfigurationException>(() => ConfigurationHelper.Instance.SetConfigurationItem(other));
+                Assert.Contains("Tests.Unreadable", File.ReadAllText(DirectoryFinder.GetDynamicConfigDirectory("DiscoverySettings.config.xml")));
+            }
+            finally
+            {
+                EditConfigurationFile(root => RemoveProperty(root, "Tests.Unreadable"));
+            }
+        }
+
+        [Fact]
         public void WorkerThreadPoolRunsQueuedItemsAndWaitsForThem()
         {
             using (WorkerThreadPool pool = new WorkerThreadPool(3, "test"))
@@ -90,6 +154,18 @@ namespace IndependentDiscovery.Tests
                 }
                 Assert.True(pool.WaitForAllItems(10000));
                 Assert.Equal(10, done);
+            }
+        }
+
+        [Fact]
+        public void WorkerThreadPoolTimesAnItemThatThrows()
+        {
+            using (WorkerThreadPool pool = new WorkerThreadPool(1, "test"))
+            {
+                pool.QueueUserWorkItem(delegate { throw new InvalidOperationException("item fails"); });
+                Assert.True(pool.WaitForAllItems(10000));
+                Assert.InRange(pool.AverageProcessingTime, 0, 10000);
+                Assert.InRange(pool.AverageTotalTime, 0, 10000);
             }
         }
 
@@ -113,6 +189,27 @@ namespace IndependentDiscovery.Tests
             Assert.False(vault.FileExists("a.txt", dir));
         }
 
+        class StreamReadInPieces : FileStream
+        {
+            public StreamReadInPieces(string path) : base(path, FileMode.Open, FileAccess.Read) { }
+            public override int Read(byte[] array, int offset, int count) { return base.Read(array, offset, Math.Min(count, 100)); }
+        }
+
+        [Fact]
+        public void FileVaultStoresAllOfAStreamThatReadsInPieces()
+        {
+            FileVault vault = new FileVault();
+            string dir = "vault" + Guid.NewGuid().ToString("N");
+            string source = Path.GetTempFileName();
+            File.WriteAllText(source, new string('x', 3000));
+            using (FileStream stream = new StreamReadInPieces(source))
+            {
+                Assert.True(vault.AddFile("a.txt", stream, dir));
+            }
+            Assert.Equal(3000, new FileInfo(vault.GetFullFilename("a.txt", dir)).Length);
+            vault.DeleteFile("a.txt", dir);
+        }
+
         [Fact]
         public void DnsComponentResolvesLocalhostBothWaysAndRejectsUnknownNames()
         {
@@ -120,6 +217,14 @@ namespace IndependentDiscovery.Tests
             Assert.Contains(IPAddress.Loopback, dns.GetHostAddresses("localhost"));
             Assert.Equal("localhost", dns.GetHostEntry(IPAddress.Loopback).HostName);
             Assert.Throws<DnsException>(() => dns.GetHostEntry("no-such-host.invalid"));
+        }
+
+        [Fact]
+        public void EqualAddressesAreOneKey()
+        {
+            HashSet<AbstractIPAddress> addresses = new HashSet<AbstractIPAddress> { new IPV4Address("192.0.2.1") };
+            Assert.True(addresses.Contains(new IPV4Address("192.0.2.1")));
+            Assert.False(addresses.Contains(new IPV4Address("192.0.2.1", JetDirectPort.PORT_1)));
         }
 
         [Fact]

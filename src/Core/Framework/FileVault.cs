@@ -149,7 +149,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                 nLen = inFile.Read(bIn, 0, bIn.Length);
                 outFile.Write(bIn, 0, nLen);
             }
-            while (nLen == fileChunk);
+            while (nLen > 0);
         }
 
         private bool CheckFile(FVInfo fvInfo)

@@ -28,7 +28,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                     {
                         foreach (UnicastIPAddressInformation ipAddress in interfaceProperties.UnicastAddresses)
                         {
-                            if (ipAddress.Address.AddressFamily == AddressFamily.InterNetwork)
+                            if (ipAddress.Address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipAddress.Address))
                             {
                                 // This is an IPv4 address
                                 return ipAddress.Address;

@@ -125,6 +125,8 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                                         doc.Load(_filename);
 
                                         _tracer.Debug("Load() - ConfigurationHelper loaded {0}",_filename);
+                                        // The file is the whole configuration, so items no longer in it go.
+                                        _propertiesTable.Clear();
 
                                         XmlElement nsRoot = doc.DocumentElement;
                                         XmlNodeList xnl = nsRoot.GetElementsByTagName("property");
@@ -188,12 +190,14 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                                                                 catch(Exception e)
                                                                 {
                                                                         _tracer.Warning("Load() - Unable to parse Configuration Item of type: {0} Text: {1}", tpe.FullName, tel, e);
+                                                                        fileParsOK = false;
                                                                 }
 
                                                         }
                                                         else
                                                         {
                                                                 _tracer.Warning("Load() - Unable to find ConfigurationItem of type: {0}", tel.InnerText);
+                                                                fileParsOK = false;
                                                         }
 
                                                 } // for every type
@@ -210,6 +214,13 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                                 catch (System.IO.FileNotFoundException)
                                 {
                                         _isLoaded = true;
+                                }
+                                catch (ConfigurationException e)
+                                {
+                                        // A property the file holds could not be read, so the table
+                                        // lacks the rest of the file and is not written back.
+                                        _tracer.Warning("Load() - Error parsing configuration file - ignoring rest of file", e);
+                                        _isLoaded = false;
                                 }
                                 catch (Exception e)
                                 {

@@ -83,6 +83,8 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                         XmlNodeList valueNodes = el.GetElementsByTagName("value");
                         foreach (XmlElement valueElement in valueNodes)
                         {
+                                // Only the property's own value elements count, not those inside a value.
+                                if (valueElement.ParentNode != el) continue;
                                 this.FromXmlElement(valueElement);
                                 if (valueElement.HasAttribute("user"))
                                 {

@@ -488,7 +488,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
             // contains inDir wrapped in separators; subfolders are searched either way. For
             // example, with inDir "views", C:\a\views\x\ contains "\views\" and its files are
             // included.
-            if (inDir == null || dir.ToLower().IndexOf(Path.DirectorySeparatorChar + inDir.ToLower() + Path.DirectorySeparatorChar) != -1)
+            if (inDir == null || (dir + Path.DirectorySeparatorChar).ToLower().IndexOf(Path.DirectorySeparatorChar + inDir.ToLower() + Path.DirectorySeparatorChar) != -1)
             {
                 
                 // Only this folder's own files are matched here, using the wildcard rules of

@@ -504,31 +504,35 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         /// <param name="item"></param>
         private void RecordMetrics (WorkerThreadWorkItem item)
         {
-            try
+            // Worker threads finish items at the same time; one at a time updates the averages.
+            lock (WorkItemQueue)
             {
-                // rollover
-                if (samples == UInt64.MaxValue)
+                try
                 {
-                    // When the counter reaches UInt64.MaxValue it restarts. The pre-increment
-                    // below then makes the next sample count as the second, so that sample gets
-                    // half the weight of the average.
-                    samples = 1;
-                }
+                    // rollover
+                    if (samples == UInt64.MaxValue)
+                    {
+                        // When the counter reaches UInt64.MaxValue it restarts. The pre-increment
+                        // below then makes the next sample count as the second, so that sample gets
+                        // half the weight of the average.
+                        samples = 1;
+                    }
 
-                // NOTE: converted to local copy and used ++ operator to avoid jenkins error.
-                ulong numberOfSamples = ++samples;
-                // Incremental mean: new = (old * (n-1) + x) / n. Example: an average of 100 ms
-                // over 3 samples plus a new 200 ms item gives n = 4 and (100*3 + 200) / 4 = 125
-                // ms.
-                averageProcessingTime = ((averageProcessingTime * (numberOfSamples - 1)) + item.ExecutionTime.TotalMilliseconds) / numberOfSamples;
-                averageQueueWait      = ((averageQueueWait * (numberOfSamples - 1))      + item.QueueTime.TotalMilliseconds)     / numberOfSamples;
-                averageTotalTime      = ((averageTotalTime * (numberOfSamples - 1))      + item.TotalTime.TotalMilliseconds)     / numberOfSamples;
-                samples = numberOfSamples;
-            }
-            catch (Exception)
-            {
-                // Just in case there is any overflow or other arithmetic error. No need to
-                // stop the processing thread.
+                    // NOTE: converted to local copy and used ++ operator to avoid jenkins error.
+                    ulong numberOfSamples = ++samples;
+                    // Incremental mean: new = (old * (n-1) + x) / n. Example: an average of 100 ms
+                    // over 3 samples plus a new 200 ms item gives n = 4 and (100*3 + 200) / 4 = 125
+                    // ms.
+                    averageProcessingTime = ((averageProcessingTime * (numberOfSamples - 1)) + item.ExecutionTime.TotalMilliseconds) / numberOfSamples;
+                    averageQueueWait      = ((averageQueueWait * (numberOfSamples - 1))      + item.QueueTime.TotalMilliseconds)     / numberOfSamples;
+                    averageTotalTime      = ((averageTotalTime * (numberOfSamples - 1))      + item.TotalTime.TotalMilliseconds)     / numberOfSamples;
+                    samples = numberOfSamples;
+                }
+                catch (Exception)
+                {
+                    // Just in case there is any overflow or other arithmetic error. No need to
+                    // stop the processing thread.
+                }
             }
         }
         #endregion
@@ -659,10 +663,15 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
                 // its own.
                 Thread.CurrentThread.CurrentCulture = culture;
                 startExecutionTime = DateTime.Now;
-                callback (data); // execute the synchronous function call.
-                // If the callback throws, this line is skipped and finishExecutionTime keeps its
-                // default value.
-                finishExecutionTime = DateTime.Now;
+                try
+                {
+                    callback (data); // execute the synchronous function call.
+                }
+                finally
+                {
+                    // Set also when the callback throws, so the item's times stay true.
+                    finishExecutionTime = DateTime.Now;
+                }
             }
             
             public TimeSpan ExecutionTime
