@@ -361,10 +361,9 @@ namespace IXVEVO.IndependentDiscovery
             // enqueue the request and discovery guid to a thread safe singleton queue
             _tracer.Debug("StartDiscovery() - IPRANGE - Enqueue the request : " + discoveryId);
 
-            // The request is queued under its id before the count is checked. A count of 1 means
-            // this request is the only item in the queue; otherwise this method does not start it.
-            MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent);
-            if (MultipleRequestsThreadSafe.Count() == 1)
+            // The request is queued under its id, and Enqueue tells under the queue's lock whether it
+            // is the only item in the queue; otherwise this method does not start it.
+            if (MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent))
             {
                 _tracer.Debug("StartDiscovery() - IPRANGE - first item in queue - Start it");
                 MultipleRequestsThreadSafe.Peek();
@@ -433,8 +432,7 @@ namespace IXVEVO.IndependentDiscovery
 
             // Same start rule as the IP range overload: the request is queued first and started
             // here only when it is the only item in the queue.
-            MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent);
-            if (MultipleRequestsThreadSafe.Count() == 1)
+            if (MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent))
             {
                 _tracer.Debug("StartDiscovery() - AUTO - first item in queue - Start it");
                 MultipleRequestsThreadSafe.Peek();
@@ -498,8 +496,7 @@ namespace IXVEVO.IndependentDiscovery
         /// </summary>
         private void Enqueue(Guid discoveryId, IDiscoveryBase discoveryAgent)
         {
-            MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent);
-            if (MultipleRequestsThreadSafe.Count() == 1)
+            if (MultipleRequestsThreadSafe.Enqueue(discoveryId, discoveryAgent))
             {
                 MultipleRequestsThreadSafe.Peek();
                 ThreadUtil.FireAndForget(new StartStopDiscoveryDelegate(discoveryAgent.Discover), null);

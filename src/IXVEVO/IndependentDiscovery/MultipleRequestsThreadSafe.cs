@@ -1,9 +1,10 @@
 /*
  * Keeps one process-wide queue of discovery requests, so that only the request at its head runs,
- * together with a list of the identifiers still wanted. Enqueue adds a request and Peek records
- * the head as the current item. OnComplete drops the finished head, reports and skips any queued
- * requests whose identifiers were removed from the list, and starts the next one on another
- * thread. All state is static, and every member takes the same lock.
+ * together with a list of the identifiers still wanted. Enqueue adds a request and tells whether
+ * it is alone in the queue, and Peek records the head as the current item. OnComplete drops the
+ * finished head, reports and skips any queued requests whose identifiers were removed from the
+ * list, and starts the next one on another thread. All state is static, and every member takes
+ * the same lock.
  */
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using System;
@@ -32,7 +33,10 @@ namespace IXVEVO.IndependentDiscovery
         private static IDiscoveryBase _currentItem = null;
         private static ITracer _tracer = InstrumentationFactory.CreateTracer(typeof(MultipleRequestsThreadSafe));
 
-        public static void Enqueue(Guid id, IDiscoveryBase obj)
+        /// <summary>
+        /// Returns true when the request was queued and is the only item, so that the caller starts it.
+        /// </summary>
+        public static bool Enqueue(Guid id, IDiscoveryBase obj)
         {
             lock (_thisLockObject)
             {
@@ -63,7 +67,9 @@ namespace IXVEVO.IndependentDiscovery
                     // not recorded.
                     _queue.Enqueue(obj);
                     _list.Add(id);
+                    return _queue.Count == 1;
                 }
+                return false;
             }
         }
 
