@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services;
 using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Discovery.Library;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using IXVEVO.IndependentDiscovery;
 using Xunit;
@@ -17,6 +18,7 @@ namespace IndependentDiscovery.Tests
     {
         static readonly IPAddress Local = IPAddress.Parse("198.18.0.1");
         readonly List<NetworkNode> nodes = new List<NetworkNode>();
+        readonly List<string> texts = new List<string>();
 
         public ListenerTests()
         {
@@ -29,6 +31,7 @@ namespace IndependentDiscovery.Tests
             lock (nodes)
             {
                 nodes.Add(((EventDiscoveryNodeDiscovered)evt).Node);
+                texts.Add(((EventDiscoveryNodeDiscovered)evt).Data);
                 Monitor.PulseAll(nodes);
             }
         }
@@ -81,9 +84,13 @@ namespace IndependentDiscovery.Tests
             {
                 using (UdpClient client = new UdpClient(new IPEndPoint(Local, 0)))
                 {
+                    client.Send(Encoding.ASCII.GetBytes("slp-standin, a longer one"), 25, new IPEndPoint(IPAddress.Parse("224.0.1.60"), 427));
                     client.Send(Encoding.ASCII.GetBytes("slp-standin"), 11, new IPEndPoint(IPAddress.Parse("224.0.1.60"), 427));
                 }
                 Assert.Equal(Local, WaitFor(n => n.LastDiscoveryMethod == "SlpMulticastListener")?.AddressIpv4);
+                // Each announcement's text is its own bytes alone.
+                WaitFor(n => texts.Count(t => t != null && t.StartsWith("slp-standin")) == 2);
+                Assert.Equal(new[] { "slp-standin, a longer one", "slp-standin" }, texts.Where(t => t != null && t.StartsWith("slp-standin")));
 
                 using (new StandIn("wsprinter/start.sh", "--addr", "198.18.0.1", "--udp-addr", "198.18.0.1", "--no-multicast", "--hello"))
                 {
@@ -100,6 +107,15 @@ namespace IndependentDiscovery.Tests
             Thread.Sleep(1000);
             Assert.False(Bound(427));
             Assert.False(Bound(3702));
+        }
+
+        [Fact]
+        public void TheSlpTtlSetAsDefaultOutlastsARun()
+        {
+            AbstractDiscoveryMethod slp = (AbstractDiscoveryMethod)IndyDiscovery.Instance.DiscoveryManager.GetDiscoveryMethods().Single(m => m.MethodName == "SLP Multicast");
+            slp.DefaultDiscoverySettings = new DiscoverySettingsSlpMulticast(null, 7);
+            SetListeners(false);
+            Assert.Equal(7, ((DiscoverySettingsSlpMulticast)slp.DefaultDiscoverySettings).Ttl);
         }
     }
 }

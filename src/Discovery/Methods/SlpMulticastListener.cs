@@ -178,8 +178,10 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
             ep = new IPEndPoint(IPAddress.Any, 0);
             epAny = (EndPoint)ep;
-            // One 1400-byte buffer is reused for every datagram.
+            // One 1400-byte buffer is reused for every datagram; only the bytes received are read.
             Byte[] returnData = new Byte[1400];
+            // Kept here because another thread's CloseSocket clears the field while this loop runs.
+            Socket listenSocket = socket;
 
             while (true)
             {
@@ -192,13 +194,13 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                         return;
                     }
 
-                    if (!socket.IsBound)
+                    if (!listenSocket.IsBound)
                     {
                         CloseSocket();
                         break;
                     }
                     //Receive data
-                    socket.ReceiveFrom(returnData, ref epAny);
+                    int received = listenSocket.ReceiveFrom(returnData, ref epAny);
 
                     // Rechecked after the blocking receive because the state may have changed
                     // while waiting; the datagram sent by CloseSocket wakes the receive so this
@@ -217,7 +219,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                         if (returnData != null)
                         {
                             // The decoded text goes to the trace log and into the published event.
-                            stringData = Encoding.ASCII.GetString(returnData);
+                            stringData = Encoding.ASCII.GetString(returnData, 0, received);
                             // Replace all delimiters with spaces e.g 0\0\0\0 becomes 0
                             if (stringData != null)
                             {
@@ -253,9 +255,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 {
                     tracer.Debug("Start() - socket exception caught,SocketErrorCode : " + ex.SocketErrorCode, ex);
 
-                    // Error code 10060 is the Winsock timed-out code; the loop continues while the
-                    // state is Started and exits otherwise.
-                    if (ex.ErrorCode == 10060) // timeout waiting for response 
+                    // Error code 10060 is the Winsock timed-out code; on it, or on a datagram too long
+                    // for the buffer, the loop continues while the state is Started and exits otherwise.
+                    if (ex.ErrorCode == 10060 || ex.SocketErrorCode == SocketError.MessageSize) // timeout waiting for response, or datagram dropped
                     {
                         // Check if listener stopped
                         if (state != ListenerState.Started)
@@ -285,6 +287,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                     tracer.Debug("Start() - Listener Stopped or TimeSpan of 10mins exceeded", ex);
                     break;
+                }
+                catch (ObjectDisposedException)
+                {
+                    // Another thread changed the state and closed the socket after the state check.
+                    return;
                 }
             }
         }
@@ -326,6 +333,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     // 4 seconds.
                     if (retries >= 5)
                     {
+                        socket.Close();
                         throw new DiscoveryException("GetSocket() - An error occurred binding the socket", e);
                     }                    
                 }
