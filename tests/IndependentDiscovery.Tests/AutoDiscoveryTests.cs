@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
 using IXVEVO.IndependentDiscovery;
+using DiscoveryResult = IXVEVO.IndependentDiscovery.DiscoveryResult;
 using Xunit;
 
 namespace IndependentDiscovery.Tests
@@ -41,6 +43,14 @@ namespace IndependentDiscovery.Tests
                 Assert.Equal(new[] { "127.0.0.1 HP LaserJet P3015", "127.0.0.3 HP LaserJet P3015", "127.0.0.4 Example LaserPrinter 4000" },
                     Run(new DiscoveryFacade(), null, true, 1, FacadeTests.Community("public")));
             }
+        }
+
+        [Fact]
+        public void ABroadcastGivenOtherSettingsThrowsAndIsLeftStopped()
+        {
+            IDiscoveryMethod broadcast = IndyDiscovery.Instance.DiscoveryManager.GetDiscoveryMethods().Single(m => m.MethodName == "IP Broadcast");
+            Assert.Throws<DiscoveryException>(() => broadcast.StartDiscovery(new DiscoverySettingsSlpMulticast(null, 1), null));
+            Assert.Equal(MethodState.Stopped, broadcast.DiscoveryState);
         }
 
         [Fact]

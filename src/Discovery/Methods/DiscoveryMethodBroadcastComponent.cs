@@ -157,12 +157,14 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 else
                 {
                     Tracer.Debug("StartDiscovery - settings must be Broadcast settings.");
+                    SetDiscoveryState(MethodState.Stopped);
                     throw new DiscoveryException("settings must be Broadcast settings.");
                 }
 
                 if (broadcastSettings.BroadcastAddresses == null)
                 {
                     Tracer.Error("StartDiscovery - The List of Broadcast Addresses is NULL");
+                    SetDiscoveryState(MethodState.Stopped);
                     return ret;
                 }
 
@@ -175,6 +177,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     else
                     {
                         Tracer.Error("StartDiscovery - The directed broadcast address is NULL");
+                        SetDiscoveryState(MethodState.Stopped);
                         return ret;
                     }
                 }
@@ -210,6 +213,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     catch (InvalidAddressException)
                     {
                         Tracer.Warning("StartDiscovery: IP Address " + broadcastSettings.BroadcastAddresses[i].ToString() + " is invalid.");
+                    }
+                    catch (Exception)
+                    {
+                        SetDiscoveryState(MethodState.Stopped);
+                        throw;
                     }
 
                     SetNodesDiscovered(ret == null ? 0 : ret.Count);
