@@ -356,6 +356,14 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     return null;
                 }
 
+                ConfigurationItemString slpTtl = (ConfigurationItemString)config.GetConfigurationItem("SLPMulticast.Ttl");
+
+                if (slpTtl != null && slpTtl.StringValue != null)
+                {
+                    defaultTtl = System.Convert.ToInt32(slpTtl.StringValue);
+                    settings = new DiscoverySettingsSlpMulticast(null, defaultTtl);
+                }
+
             }
             catch (ConfigurationException ex)
             {
@@ -394,10 +402,16 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 ConfigurationItemString slpReceiveBuffer = new ConfigurationItemString("SLPMulticast.ReceiveBuffer", null);
                 slpReceiveBuffer.StringValue = defaultReceiveBuffer.ToString();
 
+                // Update config object -- TTL.
+                ConfigurationItemString slpTtl = new ConfigurationItemString("SLPMulticast.Ttl", null);
+                defaultTtl = spltSettings.Ttl;
+                slpTtl.StringValue = defaultTtl.ToString();
+
                 // Save configuration file.
                 config.SetConfigurationItem(slpRetries);
                 config.SetConfigurationItem(slpDefaultTimeout);
                 config.SetConfigurationItem(slpReceiveBuffer);
+                config.SetConfigurationItem(slpTtl);
             }
             catch (ConfigurationException ex)
             {
