@@ -8,6 +8,8 @@ using IXVEVO.Imaging.Wjp.Communication;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
 using IXVEVO.Imaging.Wjp.Communication.Throttle;
 using IXVEVO.Imaging.Wjp.Core.Framework;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Discovery.Methods;
 using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
 using Xunit;
 
@@ -120,6 +122,26 @@ namespace IndependentDiscovery.Tests
             Assert.Contains(IPAddress.Loopback, dns.GetHostAddresses("localhost"));
             Assert.Equal("localhost", dns.GetHostEntry(IPAddress.Loopback).HostName);
             Assert.Throws<DnsException>(() => dns.GetHostEntry("no-such-host.invalid"));
+        }
+
+        /// <summary>
+        /// A dual-stack look-up: the IPv6 address comes first.
+        /// </summary>
+        class DualStackDns : IDns
+        {
+            public bool Enabled { get; set; }
+            public string GetHostName() { return "localhost"; }
+            public IPHostEntry GetHostEntry(IPAddress ipAddr) { return null; }
+            public IPHostEntry GetHostEntry(string name) { return new IPHostEntry { HostName = name, AddressList = GetHostAddresses(name) }; }
+            public IPAddress[] GetHostAddresses(string name) { return new[] { IPAddress.IPv6Loopback, IPAddress.Loopback }; }
+        }
+
+        [Fact]
+        public void HostnameResolverTakesTheIpv4AddressOfADualStackName()
+        {
+            NetworkNode node = new NetworkNode { Hostname = "printer.example" };
+            new ResolverMethodHostnameComponent(new DualStackDns(), null).ResolveNode(node, null);
+            Assert.Equal(IPAddress.Loopback, node.AddressIpv4);
         }
 
         [Fact]

@@ -195,7 +195,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             {
                 if (ipHostEnt != null && ipHostEnt.AddressList != null && ipHostEnt.AddressList.Length > 0)
                 {
-                    node.AddressIpv4 = ipHostEnt.AddressList[0];
+                    node.AddressIpv4 = Array.Find(ipHostEnt.AddressList, a => a.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
                     node.Hostname = ipHostEnt.HostName;
                 }
                 else
