@@ -76,6 +76,7 @@ namespace IXVEVO.IndependentDiscovery
         /// afterwards.
         /// </summary>
         private static IndyDiscovery _instance;
+        private static readonly object _instanceLock = new object();
 
         /// <summary>
         /// Gets the static singleton for the class, creating it if necessary.
@@ -85,12 +86,15 @@ namespace IXVEVO.IndependentDiscovery
             get
             {
                 // The instance is built lazily, so the whole component graph is constructed by the
-                // first read of Instance.
-                if (_instance == null)
+                // first read of Instance; the lock lets only one thread build it.
+                lock (_instanceLock)
                 {
-                    _instance = new IndyDiscovery();
+                    if (_instance == null)
+                    {
+                        _instance = new IndyDiscovery();
+                    }
+                    return _instance;
                 }
-                return _instance;
             }
         }
 
