@@ -1,12 +1,18 @@
 /*
- * Stands in for the Windows network management API (netapi32.dll): NetServerEnum at level 101 and
- * NetApiBufferFree. Mono loads it as libnetapi32.so from the folder of the assembly that calls
- * netapi32.dll; the test project builds it there (cc -shared -fPIC).
+ * Stands in for the Windows network management API (netapi32.dll): NetServerEnum at level 101,
+ * NetUserGetGroups and NetUserGetLocalGroups at level 0, and NetApiBufferFree. Mono loads it as
+ * libnetapi32.so from the folder of the assembly that calls netapi32.dll; the test project builds
+ * it there (cc -shared -fPIC).
  * The computers of each domain come from the file that the environment variable NETAPI32_SERVERS
  * names, one "DOMAIN COMPUTER" pair a line (ASCII names; a domain matches without regard to case;
  * lines starting with # are skipped).
  * Every computer is listed as a Windows NT workstation, whatever server type is asked for.
  * A domain with no computers, or a null domain, gives ERROR_NO_BROWSER_SERVERS_FOUND.
+ * NetUserGetGroups and NetUserGetLocalGroups (level 0) list a user's global and local groups from
+ * the file that NETAPI32_GROUPS names, one "global USER GROUP" or "local USER GROUP" line each (a
+ * user matches without regard to case, and without the "DOMAIN\" of a local group query). As
+ * Windows does, they return only the entries that fit in prefmaxlen bytes (-1: no limit), with
+ * ERROR_MORE_DATA when some are left out.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -15,6 +21,7 @@
 #include <strings.h>
 
 #define ERROR_INVALID_LEVEL 124
+#define ERROR_MORE_DATA 234
 #define ERROR_NO_BROWSER_SERVERS_FOUND 6118
 #define PLATFORM_ID_NT 500
 #define SV_TYPE_WORKSTATION 0x1
@@ -73,6 +80,64 @@ int32_t NetServerEnum(const wchar16 *servername, int32_t level, void **bufptr, i
     *bufptr = info;
     *entriesread = *totalentries = (int32_t)count;
     return 0;
+}
+
+/* The groups of KIND ("global" or "local") that USER belongs to, as an array of name pointers
+ * followed by the names in one block. */
+static int32_t UserGroups(const char *kind, const wchar16 *username, int32_t level, void **bufptr,
+                          int32_t prefmaxlen, int32_t *entriesread, int32_t *totalentries)
+{
+    char want[256] = "", k[32], user[256], group[256], line[600];
+    char **names = NULL;
+    size_t count = 0, fit = 0, bytes = 0, i;
+    const char *path = getenv("NETAPI32_GROUPS");
+
+    *bufptr = NULL;
+    *entriesread = *totalentries = 0;
+    if (level != 0) return ERROR_INVALID_LEVEL;
+    for (i = 0; username && username[i] && i < sizeof want - 1; i++) want[i] = (char)username[i];
+    want[i] = 0;
+    const char *bare = strrchr(want, '\\') ? strrchr(want, '\\') + 1 : want;
+    FILE *list = path ? fopen(path, "r") : NULL;
+    while (list && fgets(line, sizeof line, list)) {
+        if (sscanf(line, "%31s %255s %255s", k, user, group) == 3 && strcmp(k, kind) == 0 && strcasecmp(user, bare) == 0) {
+            names = realloc(names, (count + 1) * sizeof *names);
+            names[count++] = strdup(group);
+        }
+    }
+    if (list) fclose(list);
+    for (fit = 0; fit < count; fit++) {
+        size_t more = sizeof(wchar16 *) + (strlen(names[fit]) + 1) * sizeof(wchar16);
+        if (prefmaxlen != -1 && bytes + more > (size_t)prefmaxlen) break;
+        bytes += more;
+    }
+    wchar16 **info = calloc(1, bytes + 1);
+    wchar16 *text = (wchar16 *)(info + fit);
+    for (i = 0; i < count; i++) {
+        if (i < fit) {
+            info[i] = text;
+            for (char *c = names[i]; *c; c++) *text++ = (unsigned char)*c;
+            *text++ = 0;
+        }
+        free(names[i]);
+    }
+    free(names);
+    *bufptr = info;
+    *entriesread = (int32_t)fit;
+    *totalentries = (int32_t)count;
+    return fit < count ? ERROR_MORE_DATA : 0;
+}
+
+int32_t NetUserGetGroups(const wchar16 *servername, const wchar16 *username, int32_t level, void **bufptr,
+                         int32_t prefmaxlen, int32_t *entriesread, int32_t *totalentries)
+{
+    return UserGroups("global", username, level, bufptr, prefmaxlen, entriesread, totalentries);
+}
+
+int32_t NetUserGetLocalGroups(const wchar16 *servername, const wchar16 *username, int32_t level, uint32_t flags,
+                              void **bufptr, int32_t prefmaxlen, int32_t *entriesread, int32_t *totalentries)
+{
+    return UserGroups("local", username, level, bufptr, prefmaxlen, entriesread, totalentries);
 }
 
 int32_t NetApiBufferFree(void *buffer)

@@ -1,7 +1,18 @@
+using System;
+using System.Collections.Specialized;
 using System.DirectoryServices;
+using System.IO;
 using System.Linq;
 using System.Net;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
+using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
+using IXVEVO.Imaging.Wjp.Core.Framework;
+using IXVEVO.Imaging.Wjp.Discovery.Client;
+using IXVEVO.Imaging.Wjp.Discovery.Manager;
+using IXVEVO.Imaging.Wjp.Discovery.Methods;
+using IXVEVO.Imaging.Wjp.Moabdevice.Client;
+using IXVEVO.Imaging.Wjp.Sdk.Core.Framework;
+using IndyDiscovery = IXVEVO.IndependentDiscovery.IndyDiscovery;
 using Xunit;
 
 namespace IndependentDiscovery.Tests
@@ -11,6 +22,7 @@ namespace IndependentDiscovery.Tests
         const string Port = "10389";
         const string Root = "LDAP://127.0.0.1:" + Port + "/dc=example,dc=test";
         const string Printers = "LDAP://127.0.0.1:" + Port + "/ou=Printers,dc=example,dc=test";
+        const string SalesPrinters = "LDAP://127.0.0.1:" + Port + "/ou=Sales Printers,ou=Sales,dc=example,dc=test";
 
         static string Name(ADObject o)
         {
@@ -41,6 +53,54 @@ namespace IndependentDiscovery.Tests
                 ADSearchFilter described = new ADSearchFilter(Printers);
                 described.Attributes.SetAttribute(new ADAttribute(ADAttributeType.Description, "Lab printer"));
                 Assert.Equal(new[] { "PRN-LAB-1" }, Names(ad.GetObjects(ADClassType.PrintQueue, described, null, SearchScope.Subtree)));
+            }
+        }
+
+        [Fact]
+        public void PrintQueuesSharingAnAddressMakeOneNodeForEachAddress()
+        {
+            using (new StandIn("ldap/start.sh", Port))
+            {
+                ADSearchContainerCollection containers = new ADSearchContainerCollection();
+                containers.Add(new ADSearchContainer(new ADSearchFilter(SalesPrinters), ADClassType.PrintQueue, SearchScope.Subtree));
+                IEventRouter router = IndyDiscovery.Instance.EventRouter;
+                DiscoveryManagerComponent manager = new DiscoveryManagerComponent(new ResolverManagerComponent(), router, PerformanceTuningSettings.Instance);
+                DiscoveryMethodActiveDirectoryComponent method = new DiscoveryMethodActiveDirectoryComponent(new ActiveDirectoryComponent(), new DnsComponent(), manager, router, PerformanceTuningSettings.Instance);
+
+                NetworkNodeCollection nodes = method.StartDiscovery(new DiscoverySettingsActiveDirectory(containers, typeof(DeviceID)), null);
+                Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, nodes.Select(n => n.AddressIpv4.ToString()).OrderBy(a => a).ToArray());
+                Assert.All(nodes, n => Assert.Equal(2, n.AdObjects.Count));
+            }
+        }
+
+        [Fact]
+        public void ACredentialsTextLeavesOutThePasswordThatItsEqualityCompares()
+        {
+            ActiveDirectoryCredential credential = new ActiveDirectoryCredential("DOMAIN\\user", "pass-word");
+            Assert.Equal("Domain = DOMAIN\nUsername = user", credential.ToString());
+            Assert.NotEqual(new ActiveDirectoryCredential("DOMAIN\\user", "other"), credential);
+        }
+
+        [Fact]
+        public void AUserInManyGroupsGetsAllOfThem()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, Enumerable.Range(1, 40).SelectMany(i => new[] { "local jdoe Local-Group-" + i, "global jdoe Global-Group-" + i }));
+            Environment.SetEnvironmentVariable("NETAPI32_GROUPS", file);
+            try
+            {
+                StringCollection local = new ActiveDirectoryComponent().GetLocalGroupsForDomainUser("EXAMPLE", "jdoe");
+                Assert.Equal(40, local.Count);
+                Assert.Equal(Environment.MachineName + "\\Local-Group-40", local[39]);
+
+                Type global = typeof(ActiveDirectoryComponent).Assembly.GetType("IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory.NetUserGetGroupsWrapper");
+                StringCollection groups = (StringCollection)global.GetMethod("GetUserGroups").Invoke(null, new object[] { "EXAMPLE", "jdoe" });
+                Assert.Equal(40, groups.Count);
+                Assert.Equal("Global-Group-40", groups[39]);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 

@@ -350,6 +350,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                         }
 
                         networkNodes = this.FilterPrintQueues(networkNodes);
+                        if (networkNodes == null)
+                        {
+                            return null;
+                        }
+
                         this.nodesDiscovered = networkNodes.Count;
                     }
 
@@ -413,8 +418,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 }
             }
 
-            for (bool done = false; !done; done = true)
+            for (bool done = false; !done; )
             {
+                done = true;
                 foreach (NetworkNode p in printCol)
                 {
                     if (this.DiscoveryState != MethodState.Running)
@@ -443,6 +449,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                     if (match)
                     {
+                        done = false;
                         break;
                     }
                 }

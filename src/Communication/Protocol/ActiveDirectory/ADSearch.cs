@@ -249,12 +249,8 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                     ADAttribute samNameAttr = searchFilter.Attributes.GetAttribute(ADAttributeType.SAMAccountName);
 
                     String strUser;
-                    if (samNameAttr != null && samNameAttr.Value != null)
+                    if (samNameAttr != null && samNameAttr.Value != null && !samNameAttr.Value.Equals("*"))
                     {
-                        if (samNameAttr.Value.Equals("*"))
-                        {
-                            continue;
-                        }
                         strUser = samNameAttr.Value;
                         if ((samNameAttr.Value.IndexOf("*") == (samNameAttr.Value.Length - 1))
                             && (samNameAttr.Value.Length > 1))
@@ -263,6 +259,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                         }
                         if (obj.Path.ToLower().IndexOf(strUser.ToLower()) == -1)
                         {
+                            obj.Dispose();
                             continue;
                         }
                     }

@@ -1553,7 +1553,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                     if (where > 0)
                     {
                         string workGroup = groups[i].Substring(0, where);
-                        groups[i] = groups[i].Replace(workGroup, Environment.MachineName);
+                        groups[i] = Environment.MachineName + groups[i].Substring(where);
                     }
                     else
                     {
@@ -1659,7 +1659,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return type.GetHashCode() ^ (value == null ? 0 : value.GetHashCode());
         }
         #endregion
     }

@@ -29,7 +29,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             try
             {
                 int entriesread, totalentries;
-                int ret = NativeMethods.NetUserGetLocalGroups(servername, username, 0, flags, out buffer, 1024, out entriesread, out totalentries);
+                int ret = NativeMethods.NetUserGetLocalGroups(servername, username, 0, flags, out buffer, -1, out entriesread, out totalentries); // MAX_PREFERRED_LENGTH
                 if (ret != 0)
                     return retVal;
 

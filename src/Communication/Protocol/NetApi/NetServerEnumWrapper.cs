@@ -105,7 +105,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
             /// <returns>The return value is NERR_Success, ERROR_MORE_DATA, ERROR_INVALID_LEVEL, ERROR_NOT_ENOUGH_MEMORY</returns>
             [DllImport("netapi32.dll")]
             internal static extern Int32 NetServerEnum([MarshalAs(UnmanagedType.LPWStr)] string serverName, Int32 level, out IntPtr bufPtr, Int32 prefMaxLen, ref Int32 entriesRead, ref Int32 totalEntries, SV_101_TYPES serverType, 
-                [MarshalAs(UnmanagedType.LPWStr)] string domain, IntPtr resumeHandle);
+                [MarshalAs(UnmanagedType.LPWStr)] string domain, ref Int32 resumeHandle);
 
             /// <summary>
             /// p/invoke for the unmanaged NetApiBufferFree.
@@ -156,6 +156,8 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
         {
             Int32 entriesRead = 0;
             Int32 totalEntries = 0;
+            Int32 resumeHandle = 0;
+            Int32 entriesStored = 0;
             ServerInfo101[] servers = null;
 
             do
@@ -163,7 +165,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
                 IntPtr buf = new IntPtr();
 
                 Int32 ret = NativeMethods.NetServerEnum(null, SERVER_INFO_LEVEL, out buf, -1,
-                    ref entriesRead, ref totalEntries, serverType, this.domain, IntPtr.Zero);
+                    ref entriesRead, ref totalEntries, serverType, this.domain, ref resumeHandle);
 
                 if ((ret == ERROR_SUCCESS) || (ret == ERROR_MORE_DATA) || (entriesRead > 0))
                 {
@@ -188,16 +190,22 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
                         {
                             servers = new ServerInfo101[totalEntries];
                         }
-                        servers[i] = serverInfo;
+                        servers[entriesStored + i] = serverInfo;
                     }
+                    entriesStored += entriesRead;
                 }
                 else
                 {
                     tracer.Error("GetServers() - No servers found in network, ret = " + ret);
                 }
                 NativeMethods.NetApiBufferFree(buf);
-            } while ((entriesRead < totalEntries) && entriesRead != 0);
+            } while ((entriesRead < totalEntries) && entriesRead != 0 && resumeHandle != 0);
 
+            // An enumeration that cannot resume ends with the entries read so far.
+            if (servers != null)
+            {
+                Array.Resize(ref servers, entriesStored);
+            }
             return servers;
         }
 

@@ -96,7 +96,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Windows
         /// Parses string in format "DOMAIN\\USERNAME" into a username and domain
         /// </summary>
         /// <param name="domainDomainUser">fully qualified username in the form DOMAIN\\USERNAME</param>
-        /// <param name="domainUser">output parsed username, if the format is incorrect, returns the original string unmodified</param>
+        /// <param name="domainUser">output parsed username, if the format is incorrect, returns the original string without a leading '\\'</param>
         /// <param name="domain">output parsed domain, or string.empty if an invalid format was passed</param>
         /// <returns></returns>
         public static bool TryParse(string domainDomainUser, out string domainUser, out string domain)
@@ -115,7 +115,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Windows
             {
                 if (!string.IsNullOrEmpty(domainDomainUser))
                 {
-                    domainUser = domainDomainUser;
+                    domainUser = domainDomainUser.TrimStart(delimiters);
                     domain = string.Empty;
                     return true;
                 }
@@ -129,12 +129,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Windows
         }
 
         /// <summary>
-        /// Return material at an instance level
+        /// Return material at an instance level, without the password
         /// </summary>
         /// <returns></returns>
         public override string ToString()
         {
-            return "Domain = " + this.Domain + "\nUsername = " + this.DomainUser + "\nPassword = " + this.Password;
+            return "Domain = " + this.Domain + "\nUsername = " + this.DomainUser;
         }
 
         /// <summary>
@@ -153,8 +153,8 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Windows
             if (null != objWindowsCredential)
             {
                 // Because ToString is overridden to return material at instance level, we can 
-                // use it here to check for equality
-                if (objWindowsCredential.ToString().Equals(this.ToString()))
+                // use it here, with the password, to check for equality
+                if (objWindowsCredential.ToString().Equals(this.ToString()) && objWindowsCredential.Password == this.Password)
                     return true;
                 else
                     return false;
