@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.DirectoryServices;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
 using System.Threading;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory;
 using IXVEVO.Imaging.Wjp.Communication.Protocol.Dns;
@@ -137,12 +139,55 @@ namespace IndependentDiscovery.Tests
         }
 
         [Fact]
-        public void AWrongPasswordIsAnErrorAndAnUnreachablePcHasNoPorts()
+        public void AWrongPasswordAndAnUnreachablePcAreErrors()
         {
             Environment.SetEnvironmentVariable("WMI_STANDIN_DIR", Path.Combine(StandIn.RepoRoot, "stubs", "wmi"));
             Exception e = Assert.Throws<DiscoveryException>(() => new Computer("EXAMPLE", "127.0.0.1", "admin", "wrong", 1, new DnsComponent()).DiscoverPorts());
             Assert.IsType<UnauthorizedAccessException>(e.InnerException);
-            Assert.Empty(new Computer("EXAMPLE", "192.0.2.1", "admin", "secret", 1, new DnsComponent()).DiscoverPorts());
+            e = Assert.Throws<DiscoveryException>(() => new Computer("EXAMPLE", "192.0.2.1", "admin", "secret", 1, new DnsComponent()).DiscoverPorts());
+            Assert.IsType<COMException>(e.InnerException);
+        }
+
+        /// <summary>A host whose own name is Pc-Front.</summary>
+        class PcFront : IDns
+        {
+            public bool Enabled { get; set; }
+            public string GetHostName() { return "Pc-Front.example.test"; }
+            public IPHostEntry GetHostEntry(IPAddress ipAddr) { throw new NotSupportedException(); }
+            public IPHostEntry GetHostEntry(string hostNameOrAddress) { throw new NotSupportedException(); }
+            public IPAddress[] GetHostAddresses(string hostNameOrAddress) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void TheLocalPcNamedInOtherLetterCaseIsReachedWithoutTheCredential()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "wmi-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.Copy(Path.Combine(StandIn.RepoRoot, "stubs", "wmi", "127.0.0.1"), Path.Combine(dir, "PC-FRONT"));
+            Environment.SetEnvironmentVariable("WMI_STANDIN_DIR", dir);
+            try
+            {
+                Assert.Equal(3, new Computer("EXAMPLE", "PC-FRONT", "domain-admin", "domain-password", 1, new PcFront()).DiscoverPorts().Count);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void PcConnectedNodesPortsAndQueuesCompareTheirDataAndTakeMissingNames()
+        {
+            Assert.False(new PcConnectedDeviceNode { SerialNum = "EXPC000001" }.Equals(new PcConnectedDeviceNode { SerialNum = "EXPC000002" }));
+
+            Port usb = new Port("USB001", PortType.USB, "HEWLETT-PACKARDHP_LA2B1E", "HP LaserJet 1020");
+            Port unknown = new Port("USB002", PortType.USB);
+            unknown.SetDevice(null, null);
+            Assert.False(unknown.Equals(usb));
+
+            Assert.False(new PrintQueue(usb, null, "HP LaserJet 1020").Equals(new PrintQueue(usb, "Front desk", "HP LaserJet 1020")));
+            Assert.False(new PrintQueue(usb, "Front desk", null).Equals(new PrintQueue(usb, "Front desk", "HP LaserJet 1020")));
+            Assert.True(new PrintQueue(usb, "Front desk", null).Equals(new PrintQueue(usb, "Front desk", null)));
         }
     }
 }

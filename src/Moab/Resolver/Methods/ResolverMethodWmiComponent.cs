@@ -141,6 +141,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                     {
                         for (Exception e = ex.InnerException; e != null; e = e.InnerException)
                         {
+                            Tracer.Warning("ResolveNode() - port discovery on " + nodeAddress + " failed: " + e.Message);
                         }
                     }
                     if (ports == null)
@@ -173,11 +174,11 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                             EventDiscoveryWmiPcConnectedDeviceResolved resolved =
                                 new EventDiscoveryWmiPcConnectedDeviceResolved(newNode, credentials);
                             string temp3 = "ResolveNode() - PC Connected Device Node Resolved: ";
-                            Tracer.Debug(temp3 + newNode.ToString());
                             if (newNode.DirectConnectPort != null && newNode.DirectConnectPort.DeviceName != null)
                             {
                                 temp3 += newNode.DirectConnectPort.DeviceName;
                             }
+                            Tracer.Debug(temp3 + newNode.ToString());
                             try
                             {
                                 iEventRouter.PublishEvent(resolved, true);

@@ -149,8 +149,11 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             if (scope == null)
             {
                 options = new ConnectionOptions();
-                options.Username = computer.Username;
-                options.Password = computer.Password;
+                if (computer.IsLocal == false)
+                {
+                    options.Username = computer.Username;
+                    options.Password = computer.Password;
+                }
                 scope = new ManagementScope("\\\\" + computer.Name + "\\root\\default", options);
                 scope.Connect();
             }

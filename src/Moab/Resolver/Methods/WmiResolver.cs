@@ -279,9 +279,9 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                     }
                     tracer.Info("DiscoverPorts() - could not connect to {0}, error code: {1} ({2})",
                         computerName, exception.ErrorCode.ToString(), description, exception);
-                    if (discoverRetries == 0)
+                    if (discoverRetries == 1)
                     {
-                        throw new DiscoveryException("DiscoverPorts() - discoverRetries is zero", exception);
+                        throw new DiscoveryException("DiscoverPorts() - no retries left", exception);
                     }
                     else
                     {
@@ -375,8 +375,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         public ManagementScope Connect()
         {
             ConnectionOptions connection = new ConnectionOptions();
-            string localhost = iDns.GetHostName();
-            if (GetUnqualifiedName(localhost).Equals(computerName) == false)
+            if (IsLocal == false)
             {
                 if (string.IsNullOrEmpty(domainName) == true)
                 {
@@ -394,6 +393,15 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             ManagementScope scope = new ManagementScope("\\\\" + computerName + @"\root\cimv2", connection);
             scope.Connect();
             return (scope);
+        }
+
+        /// <summary>
+        /// True when this is the local computer (its name in any letter case), which WMI
+        /// connects to without credentials.
+        /// </summary>
+        internal bool IsLocal
+        {
+            get { return string.Equals(GetUnqualifiedName(iDns.GetHostName()), computerName, StringComparison.OrdinalIgnoreCase); }
         }
 
         /// <summary>
@@ -474,17 +482,19 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         /// <param name="pnpList"></param>
         public PnPCollection(Computer computer, ManagementObjectSearcher pnpList)
         {
-            ManagementObjectCollection moc = pnpList.Get();
-            foreach (ManagementBaseObject pnpEntity in moc)
+            using (ManagementObjectCollection moc = pnpList.Get())
             {
-                try
+                foreach (ManagementBaseObject pnpEntity in moc)
                 {
-                    list.Add(new WmiPnpEntity(computer, pnpEntity, null));
+                    try
+                    {
+                        list.Add(new WmiPnpEntity(computer, pnpEntity, null));
+                    }
+                    catch (DiscoveryException)
+                    { }
+                    catch (Exception)
+                    { }
                 }
-                catch (DiscoveryException)
-                { }
-                catch (Exception)
-                { }
             }
         }
 
@@ -496,17 +506,19 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         /// <param name="scope"></param>
         public PnPCollection(Computer computer, ManagementObjectSearcher pnpList, ManagementScope scope)
         {
-            ManagementObjectCollection moc = pnpList.Get();
-            foreach (ManagementBaseObject pnpEntity in moc)
+            using (ManagementObjectCollection moc = pnpList.Get())
             {
-                try
+                foreach (ManagementBaseObject pnpEntity in moc)
                 {
-                    list.Add(new WmiPnpEntity(computer, pnpEntity, scope));
+                    try
+                    {
+                        list.Add(new WmiPnpEntity(computer, pnpEntity, scope));
+                    }
+                    catch (DiscoveryException)
+                    { }
+                    catch (Exception)
+                    { }
                 }
-                catch (DiscoveryException)
-                { }
-                catch (Exception)
-                { }
             }
         }
 

@@ -91,7 +91,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client.Pcconnect
             {
                 if (pcNode.DirectConnectPort == null)
                 {
-                    return true;
+                    return base.Equals((DeviceNode)pcNode);
                 }
                 return false;
             }

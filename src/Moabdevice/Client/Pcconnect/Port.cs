@@ -208,11 +208,11 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client.Pcconnect
             {
                 return false;
             }
-            if (!this.DeviceId.Equals(p.DeviceId))
+            if (!string.Equals(this.DeviceId, p.DeviceId))
             {
                 return false;
             }
-            if (!this.DeviceName.Equals(p.DeviceName))
+            if (!string.Equals(this.DeviceName, p.DeviceName))
             {
                 return false;
             }
@@ -224,7 +224,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client.Pcconnect
             {
                 return false;
             }
-            if (!this.Name.Equals(p.Name))
+            if (!string.Equals(this.Name, p.Name))
             {
                 return false;
             }

@@ -59,11 +59,11 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client.Pcconnect
                 {
                     return false;
                 }
-                if (!this.Name.Equals(pq.Name))
+                if (!string.Equals(this.Name, pq.Name))
                 {
                     return false;
                 }
-                if (!this.Driver.Equals(pq.Driver))
+                if (!string.Equals(this.Driver, pq.Driver))
                 {
                     return false;
                 }
