@@ -407,7 +407,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
         {
             // Background threads do not keep the process alive at shutdown.
             Thread.CurrentThread.IsBackground = true;
-            IEventListener index;
+            IEventListener listener;
             EventListenerWrapper el;
 
             while (eventReady.WaitOne())
@@ -420,7 +420,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                     continue;
                 }
 
-                index = null;
+                listener = null;
                 el = null;
                 // lock will protect events from being added while this threads select
                 // what to work on.
@@ -434,7 +434,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                         if (ii.MoveNext())
                         {
                             KeyValuePair<long, IEventListener> kvp = ii.Current;
-                            index = kvp.Value;
+                            listener = kvp.Value;
                             // Removing the entry gives this worker sole ownership of the listener
                             // until it re-adds it below.
                             sd.Remove(kvp.Key);
@@ -443,15 +443,15 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                             // there is more to do
                             eventReady.Set();
 
-                            bool found = Listeners.TryGetValue(index, out el);
+                            bool found = Listeners.TryGetValue(listener, out el);
                             if (!found)
                             {
-                                tracer.Critical("DeliverEvent() - Expected to find {0} in Listeners.", index.GetType().Name);
+                                tracer.Critical("DeliverEvent() - Expected to find {0} in Listeners.", listener.GetType().Name);
                             }
 
                             if (el == null)
                             {
-                                tracer.Critical("DeliverEvent() - Unexpected null listenerWrapper for {0}.", index.GetType().Name);
+                                tracer.Critical("DeliverEvent() - Unexpected null listenerWrapper for {0}.", listener.GetType().Name);
                             }
                         }
                     }
@@ -512,7 +512,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                         {
                             // Dropping the drained wrapper means the next publish creates a fresh
                             // one with count 1, which takes the path that adds it to sd.
-                            Listeners.Remove(index);
+                            Listeners.Remove(listener);
 
                         }
                     }
