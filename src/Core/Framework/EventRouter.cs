@@ -2,7 +2,7 @@
  * Publish/subscribe hub. Subscriptions live in a TypeTree keyed by event type. PublishEvent takes
  * the candidates for an event's type, keeps those whose type and filter match, and delivers the
  * event at most once per listener, either inline on the caller's thread or through queues. For
- * queued delivery each listener has a FIFO of events stamped with a global sequence number, and sd
+ * queued delivery each listener has a FIFO of events stamped with a global sequence number, and pendingListeners
  * holds every listener with pending work exactly once, keyed by the number of its head event.
  * Worker loops wait on eventReady, take the lowest key, deliver one event, then requeue the
  * listener under its next head. Each listener therefore sees events in publish order and one at a
@@ -74,9 +74,9 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
         /// that listener has been place in the sort in the correct location (the one with the same sequence)
         /// to guarantee that events go out in order.
         /// </summary>
-        private SortedDictionary<long, IEventListener> sd;
+        private SortedDictionary<long, IEventListener> pendingListeners;
         /// <summary>
-        /// Incremented under lock(sd) before each use, so the first queued event gets number 1.
+        /// Incremented under lock(pendingListeners) before each use, so the first queued event gets number 1.
         /// </summary>
         private long nextSeqNumber;
 
@@ -106,7 +106,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
             subscriptionTree = new TypeTree(typeof(Event));
             eventReady = new AutoResetEvent(false);
             Listeners = new Dictionary<IEventListener, EventListenerWrapper>();
-            sd = new SortedDictionary<long, IEventListener>();
+            pendingListeners = new SortedDictionary<long, IEventListener>();
 
 
             threadPool = new IXVEVO.Imaging.Wjp.Sdk.Core.Framework.WorkerThreadPool(NUM_EVENT_DELIVERY_THREADS, "Event Router Thread Pool");
@@ -299,7 +299,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                     else
                     {
                         // Lock the message queue while we manipulate it so all events will be added in the correct sequence.
-                        lock (sd)
+                        lock (pendingListeners)
                         {
                             // Numbers are taken per queued listener-event pair, not per event; an
                             // event going to two listeners uses n+1 and n+2.
@@ -335,7 +335,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                             {
                                 tracer.Debug("PublishEvent() - Queuing Listener {0}, Starting with Seq {1}", es.Listener, nextSeqNumber);
                                 // nextSeqNumber is now the sequence number of the latest event deleivered.
-                                sd.Add(nextSeqNumber, es.Listener);
+                                pendingListeners.Add(nextSeqNumber, es.Listener);
 
 
                                 // this sets the event might not actually wake up the thread, which would seem to cause a problem
@@ -380,7 +380,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
             lock (this)
             {
                 this.isPaused = false;
-                // Wakes one worker; that worker passes the signal on if sd still holds entries, so
+                // Wakes one worker; that worker passes the signal on if pendingListeners still holds entries, so
                 // queued work restarts after a pause.
                 eventReady.Set();
             }
@@ -412,7 +412,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
 
             while (eventReady.WaitOne())
             {
-                // The signal is used up and the worker waits again; queued work stays in sd until
+                // The signal is used up and the worker waits again; queued work stays in pendingListeners until
                 // Resume signals.
                 if (isPaused)
                 {
@@ -424,20 +424,20 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                 el = null;
                 // lock will protect events from being added while this threads select
                 // what to work on.
-                lock (sd)
+                lock (pendingListeners)
                 {
-                    if (sd.Count != 0)
+                    if (pendingListeners.Count != 0)
                     {
                         // A SortedDictionary enumerates in key order, so the first entry is the
                         // listener whose head event is the oldest of all pending ones.
-                        IEnumerator<KeyValuePair<long, IEventListener>> ii = sd.GetEnumerator();
+                        IEnumerator<KeyValuePair<long, IEventListener>> ii = pendingListeners.GetEnumerator();
                         if (ii.MoveNext())
                         {
                             KeyValuePair<long, IEventListener> kvp = ii.Current;
                             listener = kvp.Value;
                             // Removing the entry gives this worker sole ownership of the listener
                             // until it re-adds it below.
-                            sd.Remove(kvp.Key);
+                            pendingListeners.Remove(kvp.Key);
 
                             // wakeup other threads that are in the eventReady wait if
                             // there is more to do
@@ -497,7 +497,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
 
                     // The event was handled, and a new one should be queued for this listener if more are in its
                     // queue.
-                    lock (sd)
+                    lock (pendingListeners)
                     {
                         // get the handled event out of the way
 
@@ -505,18 +505,18 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
                         if (el.Count() > 0)
                         {
                             // since it was taken ouf of the sort, put the listener back in at the successor.
-                            sd.Add(el.Peek().SeqNumber, el.InternalListener);
-                            // sd items only change (added) when eventReady is set.
+                            pendingListeners.Add(el.Peek().SeqNumber, el.InternalListener);
+                            // pendingListeners items only change (added) when eventReady is set.
                             eventReady.Set();
                         } else
                         {
                             // Dropping the drained wrapper means the next publish creates a fresh
-                            // one with count 1, which takes the path that adds it to sd.
+                            // one with count 1, which takes the path that adds it to pendingListeners.
                             Listeners.Remove(listener);
 
                         }
                     }
-                } // if listener was found from (sd) queue.
+                } // if listener was found from (pendingListeners) queue.
             }
         }
 
@@ -653,7 +653,7 @@ namespace IXVEVO.Imaging.Wjp.Core.Framework
 
     /// <summary>
     /// One listener's pending events, oldest first. It has no locking of its own; the router calls
-    /// Enqueue and Dequeue under lock(sd).
+    /// Enqueue and Dequeue under lock(pendingListeners).
     /// </summary>
     class EventListenerWrapper
     {
