@@ -115,7 +115,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Throttle
         /// <summary>
         /// The setting for IPThrottle.ThrottleWaitTimeout
         /// </summary>
-        private const string throttleTimeout = "IPThrottle.ThrottleWaitTimeout";
+        private const string throttleTimeoutSetting = "IPThrottle.ThrottleWaitTimeout";
 
         /// <summary>
         /// Dictionary to keep all semaphors for each communication to an address.
@@ -146,12 +146,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Throttle
 
             get
             {
-                return settings.GetTimeSpanSetting(throttleTimeout, defaultWaitTimeout);
+                return settings.GetTimeSpanSetting(throttleTimeoutSetting, defaultWaitTimeout);
             }
 
             set
             {
-                settings.SetSetting(throttleTimeout, value);
+                settings.SetSetting(throttleTimeoutSetting, value);
             }
         }
 
