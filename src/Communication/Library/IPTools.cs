@@ -159,7 +159,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Library
                 {
                     for (int i = 0; i < coll.Count; i++)
                     {
-                        UnicastIPAddressInformation temp = (UnicastIPAddressInformation)coll[i];
+                        UnicastIPAddressInformation temp = coll[i];
 
                         if (temp.IPv4Mask != null && !temp.IPv4Mask.Equals(IPAddress.Any))
                         {
