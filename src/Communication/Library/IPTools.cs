@@ -159,18 +159,18 @@ namespace IXVEVO.Imaging.Wjp.Communication.Library
                 {
                     for (int i = 0; i < coll.Count; i++)
                     {
-                        UnicastIPAddressInformation temp = coll[i];
+                        UnicastIPAddressInformation addressInfo = coll[i];
 
-                        if (temp.IPv4Mask != null && !temp.IPv4Mask.Equals(IPAddress.Any))
+                        if (addressInfo.IPv4Mask != null && !addressInfo.IPv4Mask.Equals(IPAddress.Any))
                         {
                             IPAddress[] ips = Dns.GetHostAddresses(hostName);
                             for (int j = 0; j < ips.Length; j++)
                             {
 
-                                if (temp.Address.ToString() == ips[j].ToString())
+                                if (addressInfo.Address.ToString() == ips[j].ToString())
                                 {
-                                    ipAddress = temp.Address;
-                                    subnetMask = temp.IPv4Mask;
+                                    ipAddress = addressInfo.Address;
+                                    subnetMask = addressInfo.IPv4Mask;
                                     lowerRange = FindLowerIPRange(ipAddress, subnetMask);
                                     upperRange = FindUpperIPRange(ipAddress, subnetMask);
                                     return;
