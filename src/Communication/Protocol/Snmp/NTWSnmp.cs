@@ -768,7 +768,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
 
         private SnmpVar ConvertFromNTWVariable(SnmpVariable variable)
         {
-            string iod = variable.ObjectIdentifier;
+            string oid = variable.ObjectIdentifier;
 
             tracer.Debug("ConvertFromNTWVariable() - type " + variable.Type.ToString());
             switch (variable.Type)
@@ -778,7 +778,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                 case SnmpVariableType.Error:
                 case SnmpVariableType.NoSuchInstance:
                 case SnmpVariableType.EndOfMibView:
-                    return new SnmpVar(iod, SnmpErrorType.NoSuchName);
+                    return new SnmpVar(oid, SnmpErrorType.NoSuchName);
                 case SnmpVariableType.OctetString:
                     {
                         SnmpOctetStringVariable strVar = variable as SnmpOctetStringVariable;
@@ -791,14 +791,14 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                             strVar.Value = hpPropStr.ToString();
                             strVar.ValueByteArray = hpPropStr.ValueByteArray;
                         }
-                        return new SnmpVar(iod, SnmpValueType.OctetString, strVar.Value, strVar.ValueByteArray);
+                        return new SnmpVar(oid, SnmpValueType.OctetString, strVar.Value, strVar.ValueByteArray);
                     }
                 default:
                     // Other types map by enum member name, so SnmpValueType needs a member named
                     // like each SnmpVariableType that arrives. Otherwise Enum.Parse throws, and
                     // ProcessRequest wraps the error in SnmpException.
                     SnmpValueType parsedType = (SnmpValueType)Enum.Parse(typeof(SnmpValueType), variable.Type.ToString());
-                    return new SnmpVar(iod, parsedType, variable.GetObjectValue());
+                    return new SnmpVar(oid, parsedType, variable.GetObjectValue());
             }
         }
 
