@@ -787,7 +787,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                         // copied out.
                         if (strVar.ObjectIdentifier.ToString().StartsWith(HPEnterpriseOid + "."))
                         {
-                            HPProprietaryOctetString hpPropStr = HPProprietaryOctetString.Create(variable as SnmpOctetStringVariable);
+                            HPProprietaryOctetString hpPropStr = HPProprietaryOctetString.Create(strVar);
                             strVar.Value = hpPropStr.ToString();
                             strVar.ValueByteArray = hpPropStr.ValueByteArray;
                         }

@@ -55,7 +55,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
 		{
 			Snmpv3Args clonedItem = new Snmpv3Args();
 
-			clonedItem = (Snmpv3Args)this.Clone((BaseSnmpArgs) clonedItem, item);
+			clonedItem = (Snmpv3Args)this.Clone(clonedItem, item);
 			clonedItem.cred = this.cred;
 			return clonedItem;
 		}
