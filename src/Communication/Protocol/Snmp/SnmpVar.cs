@@ -55,7 +55,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
                     if (val.StartsWith("\x01\x15"))
                     {
                         // Roman8 string with IXVEVO bytes already in place
-                        this.valueBytes = ConverStringToRoman8OctetString(val, false);
+                        this.valueBytes = ConvertStringToRoman8OctetString(val, false);
                     }
                     else if (val.StartsWith("ýè"))
                     {
@@ -265,7 +265,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Snmp
             string s = Encoding.UTF8.GetString(converted, offset, length);
             return TrimNullCharacter(s);
         }
-        public static byte[] ConverStringToRoman8OctetString(string unicodeString, bool addHPBytes)
+        public static byte[] ConvertStringToRoman8OctetString(string unicodeString, bool addHPBytes)
         {
             Encoding encoding = IXVEVO.Imaging.Wjp.Communication.Text.HPRoman8Encoding.GetEncoding("HPRoman8-printer0");
             byte[] unicodeBytes;
