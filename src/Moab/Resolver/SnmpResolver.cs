@@ -22,7 +22,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <summary>
         /// SNMP port
         /// </summary>       
-        protected int snmpPort = 161;
+        protected int snmpPort = DEFAULT_SNMP_PORT;
 
         /// <summary>
         /// Default timeout in milliseconds
@@ -1969,9 +1969,8 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             if (snmpCred is SnmpV1GetCredential)
             {
                 SnmpV1GetCredential snmpV1Cred = (SnmpV1GetCredential)snmpCred;
-                string command_ = snmpV1Cred.CommunityName;
 
-                args = new Snmpv1Args(ipv4Addr, this.snmpPort, command, command_);
+                args = new Snmpv1Args(ipv4Addr, this.snmpPort, command, snmpV1Cred.CommunityName);
 
                 // dont modify the snmp timeout and snmp retry parameters of Restful,Discovery and Configuration
                 if (useDefault)
