@@ -864,10 +864,10 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveSysName(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar sysUptimeVar = this.GetSnmpVar("1.3.6.1.2.1.1.5.0", response);
-            if (sysUptimeVar != null)
+            SnmpVar sysNameVar = this.GetSnmpVar("1.3.6.1.2.1.1.5.0", response);
+            if (sysNameVar != null)
             {
-                dNode.SysName = sysUptimeVar.Value.ToString();
+                dNode.SysName = sysNameVar.Value.ToString();
             }
         }
 
@@ -1742,10 +1742,10 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             {
                 foreach (string oid in columns)
                 {
-                    SnmpVar serialVar = GetSnmpVar(oid, response);
-                    if (serialVar != null && serialVar.Value != null)
+                    SnmpVar valueVar = GetSnmpVar(oid, response);
+                    if (valueVar != null && valueVar.Value != null)
                     {
-                        oidRetValue = serialVar.Value.ToString();
+                        oidRetValue = valueVar.Value.ToString();
                         break;
                     }
                 }
