@@ -91,9 +91,9 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             args.Timeout = this.timeout;
             args.Retries = this.snmpRetries;
             args.Address.JDExPortNumber = (JetDirectPort)devicePort;
-            foreach (string figOid in oids)
+            foreach (string oid in oids)
             {
-                args.Add(figOid);
+                args.Add(oid);
             }
             // adjust the snmp arguments before the snmp call
             args.ModifyOID();
