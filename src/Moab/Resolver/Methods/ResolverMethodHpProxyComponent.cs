@@ -71,12 +71,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         {
 			Tracer.Debug( "ResolveNode() - ENTRY");
             NetworkNodeCollection deviceNodeCollection = null;
-            CredentialList ValidCreds = new CredentialList();
+            CredentialList validCreds = new CredentialList();
 
           
             if (deviceNodeCollection == null)
             {
-                  deviceNodeCollection = this.ResolveNodeV1(node, credentials, ValidCreds);
+                  deviceNodeCollection = this.ResolveNodeV1(node, credentials, validCreds);
             }
             
 
@@ -95,7 +95,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
 
                     // Create event that has the final disocvered device
                     EventDiscoverySnmpPcConnectedDeviceResolved devicefoundEvent = 
-                        new EventDiscoverySnmpPcConnectedDeviceResolved(rnode, ValidCreds);
+                        new EventDiscoverySnmpPcConnectedDeviceResolved(rnode, validCreds);
                     
                     string tracerString = "ResolveNode() - PC Connected Device Node Resolved: ";
                     if (rnode.DeviceModel != null)
