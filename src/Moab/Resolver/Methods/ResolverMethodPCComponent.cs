@@ -138,7 +138,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                 return (null);
             }
 
-            Exception boxProxyResolverException = null;
+            Exception hpProxyResolverException = null;
             Exception ledmProxyResolverException = null;
 
             if (!SkipWS || (node.ProbeMatch != null))
@@ -154,19 +154,19 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                         {
                             results = resultsLocal;
                         }
-                        foreach (NetworkNode lldpProxyResult in ledmProxyResolverLst)
+                        foreach (NetworkNode ledmProxyResult in ledmProxyResolverLst)
                         {
-                            DeviceNode lldpProxyResultAsMoabDevice = lldpProxyResult as DeviceNode;
+                            DeviceNode ledmProxyResultAsMoabDevice = ledmProxyResult as DeviceNode;
 
                             PcConnectedDeviceNode pcConnectedDeviceNodeClone;
                             
-                            if (lldpProxyResultAsMoabDevice != null)
+                            if (ledmProxyResultAsMoabDevice != null)
                             {
-                                pcConnectedDeviceNodeClone = new PcConnectedDeviceNode(lldpProxyResultAsMoabDevice);
+                                pcConnectedDeviceNodeClone = new PcConnectedDeviceNode(ledmProxyResultAsMoabDevice);
                             }
                             else
                             {
-                                pcConnectedDeviceNodeClone = new PcConnectedDeviceNode(lldpProxyResult);
+                                pcConnectedDeviceNodeClone = new PcConnectedDeviceNode(ledmProxyResult);
                             }
                             EventDiscoveryWsPcConnectedDeviceResolved pcConnectedResolved = new EventDiscoveryWsPcConnectedDeviceResolved(pcConnectedDeviceNodeClone, credentials);
 
@@ -207,7 +207,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                 }
                 catch (Exception ex)
                 {
-                    boxProxyResolverException = ex;
+                    hpProxyResolverException = ex;
                 }
             }
 
@@ -242,9 +242,9 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                 {
                     Tracer.Error("ResolveNode() - Exception Caught for ledmProxyResolver: " + ledmProxyResolverException.ToString());
                 }
-                if (boxProxyResolverException != null)
+                if (hpProxyResolverException != null)
                 {
-                    Tracer.Error("ResolveNode() - Exception Caught for hpProxyResolver.ResolveNode: " + boxProxyResolverException.ToString());
+                    Tracer.Error("ResolveNode() - Exception Caught for hpProxyResolver.ResolveNode: " + hpProxyResolverException.ToString());
                 }
                 if (wmiResolverException != null)
                 {
