@@ -92,20 +92,20 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             }
 
             int retries = 3;
-            ConfigurationHelper hp = IXVEVO.Imaging.Wjp.Sdk.Core.Framework.ConfigurationHelper.Instance;
-            if (hp != null)
+            ConfigurationHelper configHelper = ConfigurationHelper.Instance;
+            if (configHelper != null)
             {
-                ConfigurationItemString temp =
-                    hp.GetConfigurationItem("WmiComputerRetries", null) as ConfigurationItemString;
-                if (temp != null && temp.StringValue != null)
+                ConfigurationItemString retriesItem =
+                    configHelper.GetConfigurationItem("WmiComputerRetries", null) as ConfigurationItemString;
+                if (retriesItem != null && retriesItem.StringValue != null)
                 {
-                    int.TryParse(temp.StringValue, out retries);
+                    int.TryParse(retriesItem.StringValue, out retries);
                 }
                 else
                 {
-                    temp = new ConfigurationItemString("WmiComputerRetries", null);
-                    temp.StringValue = retries.ToString();
-                    hp.SetConfigurationItem(temp);
+                    retriesItem = new ConfigurationItemString("WmiComputerRetries", null);
+                    retriesItem.StringValue = retries.ToString();
+                    configHelper.SetConfigurationItem(retriesItem);
                 }
             }
 
@@ -173,12 +173,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
 
                             EventDiscoveryWmiPcConnectedDeviceResolved resolved =
                                 new EventDiscoveryWmiPcConnectedDeviceResolved(newNode, credentials);
-                            string temp3 = "ResolveNode() - PC Connected Device Node Resolved: ";
+                            string resolvedMessage = "ResolveNode() - PC Connected Device Node Resolved: ";
                             if (newNode.DirectConnectPort != null && newNode.DirectConnectPort.DeviceName != null)
                             {
-                                temp3 += newNode.DirectConnectPort.DeviceName;
+                                resolvedMessage += newNode.DirectConnectPort.DeviceName;
                             }
-                            Tracer.Debug(temp3 + newNode.ToString());
+                            Tracer.Debug(resolvedMessage + newNode.ToString());
                             try
                             {
                                 iEventRouter.PublishEvent(resolved, true);
