@@ -169,12 +169,12 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.NetApi
 
                 if ((ret == ERROR_SUCCESS) || (ret == ERROR_MORE_DATA) || (entriesRead > 0))
                 {
-                    IntPtr structToEnumamarateOver = buf;
+                    IntPtr structToEnumerateOver = buf;
                     for (int i = 0; i < entriesRead; i++)
                     {
                         NativeMethods.SERVER_INFO_101 serverInfo101;
-                        serverInfo101 = (NativeMethods.SERVER_INFO_101)Marshal.PtrToStructure(structToEnumamarateOver, typeof(NativeMethods.SERVER_INFO_101));
-                        structToEnumamarateOver = IntPtr.Add(structToEnumamarateOver, Marshal.SizeOf(serverInfo101));
+                        serverInfo101 = (NativeMethods.SERVER_INFO_101)Marshal.PtrToStructure(structToEnumerateOver, typeof(NativeMethods.SERVER_INFO_101));
+                        structToEnumerateOver = IntPtr.Add(structToEnumerateOver, Marshal.SizeOf(serverInfo101));
 
                         //Push it into the array.
                         ServerInfo101 serverInfo = new ServerInfo101(
