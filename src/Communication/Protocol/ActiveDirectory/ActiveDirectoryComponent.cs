@@ -206,7 +206,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             // If we got a large amount of results, maybe we didn't get everything
             if (locations != null && locations.Count >= 999)
             {
-                filter.PageSize = 1000;
+                filter.PageSize = ADSearchFilter.DEFAULT_PAGE_SIZE;
 
                 ADObjectCollection loc1000 = GetObjects(ADClassType.Location, filter,
                     cred, SearchScope.OneLevel, ReferralChasingOption.All);
@@ -480,7 +480,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
         public ADObjectCollection GetUsersOrGroups(string samAccountName, string adsPath,
             bool memberOf, ActiveDirectoryCredential cred)
         {
-            return GetUsersOrGroups(samAccountName, adsPath, memberOf, 1000, cred);
+            return GetUsersOrGroups(samAccountName, adsPath, memberOf, ADSearchFilter.DEFAULT_PAGE_SIZE, cred);
         }
 
         /// <summary>
@@ -1102,7 +1102,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
             // If we got a large amount of results, maybe we didn't get everything
             if (results.Count >= 999)
             {
-                adSearch.SearchFilter.PageSize = 1000;
+                adSearch.SearchFilter.PageSize = ADSearchFilter.DEFAULT_PAGE_SIZE;
 
                 ADObjectCollection qs1000 = adSearch.GetObjects();
 
