@@ -1454,10 +1454,10 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                 }
                 else
                 {
-                    int ip_ = portName.ToLower().IndexOf("ip_");
-                    if (ip_ != -1)
+                    int ipPrefixIndex = portName.ToLower().IndexOf("ip_");
+                    if (ipPrefixIndex != -1)
                     {
-                        portName = portName.Remove(0, ip_ + 3);
+                        portName = portName.Remove(0, ipPrefixIndex + 3);
                     }
                 }
 
