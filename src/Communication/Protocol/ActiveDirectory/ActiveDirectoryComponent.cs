@@ -1552,7 +1552,6 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.ActiveDirectory
                     int where = groups[i].IndexOfAny(slashes);
                     if (where > 0)
                     {
-                        string workGroup = groups[i].Substring(0, where);
                         groups[i] = Environment.MachineName + groups[i].Substring(where);
                     }
                     else
