@@ -420,8 +420,8 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             {
                 return (name);
             }
-            string[] octets = name.Split('.');
-            return (octets[0]);
+            string[] labels = name.Split('.');
+            return (labels[0]);
         }
 
         /// <summary>
