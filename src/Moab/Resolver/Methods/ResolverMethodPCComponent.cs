@@ -170,11 +170,11 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                             }
                             EventDiscoveryWsPcConnectedDeviceResolved pcConnectedResolved = new EventDiscoveryWsPcConnectedDeviceResolved(pcConnectedDeviceNodeClone, credentials);
 
-                            string strTemp = "ResolveNode() - PC Connected Device Node Resolved: ";
-                            Tracer.Debug(strTemp + pcConnectedDeviceNodeClone.ToString());
+                            string resolvedMessage = "ResolveNode() - PC Connected Device Node Resolved: ";
+                            Tracer.Debug(resolvedMessage + pcConnectedDeviceNodeClone.ToString());
                             if (pcConnectedDeviceNodeClone.DeviceModel != null)
                             {
-                                strTemp += pcConnectedDeviceNodeClone.DeviceModel;
+                                resolvedMessage += pcConnectedDeviceNodeClone.DeviceModel;
                             }
 
                             try
