@@ -26,7 +26,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
         private Guid guidDiscovery;
 
         private Thread discoveryThread;
-        private bool diposed = false;
+        private bool disposed = false;
         internal CredentialList credentials;
         private IEventRouter eventRouter;
         private DbWrapper dbWrapper;
@@ -94,11 +94,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
         {
             if (disposing)
             {
-                if ((!diposed) && (discoveryThread != null) && discoveryThread.ThreadState.Equals(ThreadState.Running))
+                if ((!disposed) && (discoveryThread != null) && discoveryThread.ThreadState.Equals(ThreadState.Running))
                 {
                     discoveryThread.Join(2000);
                 }
-                diposed = true;
+                disposed = true;
             }
 
         }
