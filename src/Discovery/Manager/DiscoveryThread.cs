@@ -21,8 +21,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
 
         private ITracer tracer;
         private DiscoverySettingsCollection settings;
-        private List<IDiscoveryMethod> testMethods;
-        private IResolverManager rm;
+        private List<IDiscoveryMethod> discoveryMethods;
+        private IResolverManager resolverManager;
         private Guid guidDiscovery;
 
         private Thread discoveryThread;
@@ -65,8 +65,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
             Guard.ArgumentNotNull(dbWrapper, "database");
             Guard.ArgumentNotNull(dnsResolver, "dnsResolver");
             this.eventRouter = eventRouter;
-            this.rm = resolverMgr;
-            this.testMethods = testMethods;
+            this.resolverManager = resolverMgr;
+            this.discoveryMethods = testMethods;
             this.tracer = InstrumentationFactory.CreateTracer(typeof(DiscoveryThread));
             if (id.Equals(Guid.Empty))
                 throw new DiscoveryException("Invalid Guid: " + id.ToString());
@@ -411,7 +411,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
                 if (WorkerThreadPool.IsShuttingDown)
                     return;
 
-                resolvedNode = rm.ResolveNode(discoveredNode, credentials, this.oidCollection, this.hpSupportedDeviceModelCollection);
+                resolvedNode = resolverManager.ResolveNode(discoveredNode, credentials, this.oidCollection, this.hpSupportedDeviceModelCollection);
                 if (resolvedNode != null)
                 {
                     lock (resolvedNodesList)
@@ -609,9 +609,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
             IDiscoveryMethod dm = null;
             DiscoveryMethodThread dmt = null;
 
-            if (testMethods != null)
+            if (discoveryMethods != null)
             {
-                foreach (IDiscoveryMethod ndm in testMethods)
+                foreach (IDiscoveryMethod ndm in discoveryMethods)
                 {
                     if (ndm.MethodName == setting.DiscoveryMethodName)
                     {
