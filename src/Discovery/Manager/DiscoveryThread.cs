@@ -32,13 +32,13 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
         private DbWrapper dbWrapper;
         private DnsResolver dnsResolver;
         private DiscoveryState state = DiscoveryState.Stopped;
-        //Added for performance settings
+        // Performance settings
         private PerformanceTuningSettings performanceTuningSettings;
-        //Added for OIDs to get from SNMP Device
+        // OIDs to get from the SNMP device
         internal IDictionary<string, OidType> oidCollection = null;
-        //Added for passing IXVEVO Supported Device Model Name collection
+        // IXVEVO supported device model names
         internal IEnumerable<string> hpSupportedDeviceModelCollection = null;
-        //Added for Performance settings
+        // Performance settings
         private int threadPoolSize = 512;
         public DiscoverySettingsCollection DiscoverySettings { get { return settings; } }
         public int ThreadPoolSize
