@@ -161,17 +161,17 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
             bool resolved = false;
             bool deviceResolved = false;
 
-            List<IResolverMethod> resolverTool = this.GetResolverMethodsForMut(node.ManagedUnitType);
-            if (!_enablePCConnectDiscovery && resolverTool != null && resolverTool.Count > 1)
+            List<IResolverMethod> resolverMethods = this.GetResolverMethodsForMut(node.ManagedUnitType);
+            if (!_enablePCConnectDiscovery && resolverMethods != null && resolverMethods.Count > 1)
             {
-                resolverTool.RemoveAt(1);
+                resolverMethods.RemoveAt(1);
             }
-            if (resolverTool == null)
+            if (resolverMethods == null)
             {
                 return null;
             }
 
-            foreach (IResolverMethod method in resolverTool)
+            foreach (IResolverMethod method in resolverMethods)
             {
                 try
                 {
