@@ -88,13 +88,13 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
                 case Protocol.SnmpV3:
                     configValue = new ConfigurationItemString("DiscoveryManagerComponent.Snmpv3Enabled", null);
                     configValue.StringValue = enabled.ToString();
-                    config.SetConfigurationItem((ConfigurationItem)configValue);
+                    config.SetConfigurationItem(configValue);
                     break;
 
                 case Protocol.LargeSubnetDiscovery:
                     configValue = new ConfigurationItemString("DiscoveryManagerComponent.LargeSubnetDiscovery", null);
                     configValue.StringValue = enabled.ToString();
-                    config.SetConfigurationItem((ConfigurationItem)configValue);
+                    config.SetConfigurationItem(configValue);
                     break;
             }
         }
