@@ -190,7 +190,7 @@ namespace IXVEVO.IndependentDiscovery
             ticket.PrinterFirmwareVersion = node.PrinterFirmwareVersion;
             ticket.Port = node.Port;
             ticket.ResourceMibId = node.ResMibId;
-            ticket.ModelNumber = node.ModellNum;
+            ticket.ModelNumber = node.ModelNum;
             ticket.SnmpPort = node.SnmpPort;
             ticket.SnmpState = node.SnmpState;
             ticket.StandardPrinterId = node.StandardPrinterId;

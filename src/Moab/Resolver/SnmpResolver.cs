@@ -1249,7 +1249,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             SnmpVar modelVar = this.GetSnmpVar("1.3.6.1.4.1.11.2.3.9.4.2.1.1.3.1", response);
             if (modelVar != null && modelVar.Value != null)
             {
-                dNode.ModellNum = modelVar.Value.ToString();
+                dNode.ModelNum = modelVar.Value.ToString();
             }
         }
 

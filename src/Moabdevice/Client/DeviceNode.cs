@@ -250,7 +250,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client
         /// <summary>
         /// Model number
         /// </summary>
-        public string ModellNum
+        public string ModelNum
         {
             get { return modelNum; }
             set { modelNum = value; }
@@ -409,7 +409,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client
             port                     = deviceNode.Port;
             resMibId                 = deviceNode.ResMibId;
             scannerScnModel          = deviceNode.ScannerScnModel;
-            modelNum                 = deviceNode.ModellNum;
+            modelNum                 = deviceNode.ModelNum;
             serialNum                = deviceNode.SerialNum;
             snmpPort                 = deviceNode.SnmpPort;
             snmpState                = deviceNode.SnmpState;
@@ -494,7 +494,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client
             port = deviceNode.Port;
             resMibId = deviceNode.ResMibId;
             scannerScnModel = deviceNode.ScannerScnModel;
-            modelNum = deviceNode.ModellNum;
+            modelNum = deviceNode.ModelNum;
             serialNum = deviceNode.SerialNum;
             snmpPort = deviceNode.SnmpPort;
             snmpState = deviceNode.SnmpState;
@@ -540,7 +540,7 @@ namespace IXVEVO.Imaging.Wjp.Moabdevice.Client
                  && port.Equals(deviceNode.Port)
                  && Equals(resMibId, deviceNode.ResMibId)
                  && Equals(scannerScnModel, deviceNode.ScannerScnModel)
-                 && Equals(modelNum, deviceNode.ModellNum)
+                 && Equals(modelNum, deviceNode.ModelNum)
                  && Equals(serialNum, deviceNode.SerialNum)
                  && snmpPort.Equals(deviceNode.SnmpPort)
                  && snmpState.Equals(deviceNode.SnmpState)

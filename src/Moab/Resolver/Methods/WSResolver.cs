@@ -195,9 +195,9 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
                         }
 
                         //4.  Get modelnumber, if not already set.
-                        if (String.IsNullOrEmpty(dNode.ModellNum))
+                        if (String.IsNullOrEmpty(dNode.ModelNum))
                         {
-                            dNode.ModellNum = IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services.WSHelper.GetModelNumberFromTransferGet(transferGetResult);
+                            dNode.ModelNum = IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services.WSHelper.GetModelNumberFromTransferGet(transferGetResult);
                         }
 
                         //5.  Add "IXVEVO" as default manufacturer for NIC as fallback (There is no equivalent OID for NIC MFG using WSMAN)
