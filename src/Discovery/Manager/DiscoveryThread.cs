@@ -21,24 +21,24 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
 
         private ITracer tracer;
         private DiscoverySettingsCollection settings;
-        private List<IDiscoveryMethod> testMethods;
-        private IResolverManager rm;
+        private List<IDiscoveryMethod> discoveryMethods;
+        private IResolverManager resolverManager;
         private Guid guidDiscovery;
 
         private Thread discoveryThread;
-        private bool diposed = false;
+        private bool disposed = false;
         internal CredentialList credentials;
         private IEventRouter eventRouter;
         private DbWrapper dbWrapper;
         private DnsResolver dnsResolver;
         private DiscoveryState state = DiscoveryState.Stopped;
-        //Added for performance settings
+        // Performance settings
         private PerformanceTuningSettings performanceTuningSettings;
-        //Added for OIDs to get from SNMP Device
+        // OIDs to get from the SNMP device
         internal IDictionary<string, OidType> oidCollection = null;
-        //Added for passing IXVEVO Supported Device Model Name collection
+        // IXVEVO supported device model names
         internal IEnumerable<string> hpSupportedDeviceModelCollection = null;
-        //Added for Performance settings
+        // Performance settings
         private int threadPoolSize = 512;
         public DiscoverySettingsCollection DiscoverySettings { get { return settings; } }
         public int ThreadPoolSize
@@ -65,8 +65,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
             Guard.ArgumentNotNull(dbWrapper, "database");
             Guard.ArgumentNotNull(dnsResolver, "dnsResolver");
             this.eventRouter = eventRouter;
-            this.rm = resolverMgr;
-            this.testMethods = testMethods;
+            this.resolverManager = resolverMgr;
+            this.discoveryMethods = testMethods;
             this.tracer = InstrumentationFactory.CreateTracer(typeof(DiscoveryThread));
             if (id.Equals(Guid.Empty))
                 throw new DiscoveryException("Invalid Guid: " + id.ToString());
@@ -94,11 +94,11 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
         {
             if (disposing)
             {
-                if ((!diposed) && (discoveryThread != null) && discoveryThread.ThreadState.Equals(ThreadState.Running))
+                if ((!disposed) && (discoveryThread != null) && discoveryThread.ThreadState.Equals(ThreadState.Running))
                 {
                     discoveryThread.Join(2000);
                 }
-                diposed = true;
+                disposed = true;
             }
 
         }
@@ -411,7 +411,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
                 if (WorkerThreadPool.IsShuttingDown)
                     return;
 
-                resolvedNode = rm.ResolveNode(discoveredNode, credentials, this.oidCollection, this.hpSupportedDeviceModelCollection);
+                resolvedNode = resolverManager.ResolveNode(discoveredNode, credentials, this.oidCollection, this.hpSupportedDeviceModelCollection);
                 if (resolvedNode != null)
                 {
                     lock (resolvedNodesList)
@@ -609,9 +609,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Manager
             IDiscoveryMethod dm = null;
             DiscoveryMethodThread dmt = null;
 
-            if (testMethods != null)
+            if (discoveryMethods != null)
             {
-                foreach (IDiscoveryMethod ndm in testMethods)
+                foreach (IDiscoveryMethod ndm in discoveryMethods)
                 {
                     if (ndm.MethodName == setting.DiscoveryMethodName)
                     {
