@@ -182,7 +182,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     }
                 }
 
-                List<SnmpV1GetCredential> creds2 = this.GetCredentialsBroadcastV1(credentials);
+                List<SnmpV1GetCredential> v1Credentials = this.GetCredentialsBroadcastV1(credentials);
                 for (int i = 0; i < broadcastSettings.BroadcastAddresses.Count; i++)
                 {
                     if (DiscoveryState != MethodState.Running)
@@ -191,7 +191,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     }
                     try
                     {
-                        foreach (SnmpV1GetCredential cred in creds2)
+                        foreach (SnmpV1GetCredential cred in v1Credentials)
                         {
                             this.DoV1Broadcast(broadcastSettings.BroadcastAddresses[i], ref ret, cred);
                             if (DiscoveryState != MethodState.Running)
@@ -221,8 +221,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     }
 
                     SetNodesDiscovered(ret == null ? 0 : ret.Count);
-                    double percent = (double)(broadcastSettings.BroadcastAddresses.Count);
-                    double increment = ((double)(i + 1)) / percent;
+                    double addressCount = broadcastSettings.BroadcastAddresses.Count;
+                    double increment = ((double)(i + 1)) / addressCount;
                     increment = increment * 100;
                     if (increment < 0 || increment > 100)
                         increment = 0;
@@ -270,8 +270,8 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 IPTools ipTools = new IPTools();
                 System.Net.IPAddress subnetMask = ipTools.SubnetMask;
                 System.Net.IPAddress ip = ipTools.IPAddress;
-                IPAddress internetIP = this.GetNetworkAddress(ip, subnetMask);
-                ret = GetDirectedBroadcastAddress(internetIP, subnetMask);
+                IPAddress networkAddress = this.GetNetworkAddress(ip, subnetMask);
+                ret = GetDirectedBroadcastAddress(networkAddress, subnetMask);
             }
             catch (Exception ex)
             {
@@ -293,12 +293,12 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             try
             {
                 byte[] bIP = new byte[4];
-                byte[] bMask = netAddr.GetAddressBytes();
-                byte[] bSubnet = mask.GetAddressBytes();
+                byte[] bNet = netAddr.GetAddressBytes();
+                byte[] bMask = mask.GetAddressBytes();
 
                 for (int i = 0; i < 4; i++)
                 {
-                    int val = (bMask[i] | ~bSubnet[i]);
+                    int val = (bNet[i] | ~bMask[i]);
                     bIP[i] = (byte)val;
                 }
 
