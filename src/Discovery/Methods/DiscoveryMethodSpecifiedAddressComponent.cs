@@ -409,12 +409,12 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                 pingThreadCount = performanceTuningSettings.GetIntConfigItem( COMPONENT_NAME, "PingThreadCount", DEFAULT_PING_THREAD_COUNT );
 
-                ConfigurationItemString item2 = (ConfigurationItemString)configHelper.GetConfigurationItem("SpecifiedAddress.PingTimeout");
-                if (item2 != null && item2.StringValue != null)
+                ConfigurationItemString pingTimeoutItem = (ConfigurationItemString)configHelper.GetConfigurationItem("SpecifiedAddress.PingTimeout");
+                if (pingTimeoutItem != null && pingTimeoutItem.StringValue != null)
                 {
                     try
                     {
-                        pingTimeout = Convert.ToInt32(item2.StringValue);
+                        pingTimeout = Convert.ToInt32(pingTimeoutItem.StringValue);
                         
                     }
                     catch (Exception)
@@ -427,17 +427,17 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 {
                     Tracer.Debug("GetConfigSettings() - PingTimeout not found in config file: " + COMPONENT_NAME + ".config.xml.  Setting default");
                     pingTimeout = DEFAULT_PING_TIMEOUT;
-                    item2 = new ConfigurationItemString("SpecifiedAddress.PingTimeout", null);
-                    item2.StringValue = pingTimeout.ToString();
-                    configHelper.SetConfigurationItem(item2);
+                    pingTimeoutItem = new ConfigurationItemString("SpecifiedAddress.PingTimeout", null);
+                    pingTimeoutItem.StringValue = pingTimeout.ToString();
+                    configHelper.SetConfigurationItem(pingTimeoutItem);
                 }
 
-                ConfigurationItemString item3 = (ConfigurationItemString)configHelper.GetConfigurationItem("SpecifiedAddress.PingRetryCount");
-                if (item3 != null && item3.StringValue != null)
+                ConfigurationItemString pingRetryCountItem = (ConfigurationItemString)configHelper.GetConfigurationItem("SpecifiedAddress.PingRetryCount");
+                if (pingRetryCountItem != null && pingRetryCountItem.StringValue != null)
                 {
                     try
                     {
-                        pingRetryCount = Convert.ToInt32(item3.StringValue);
+                        pingRetryCount = Convert.ToInt32(pingRetryCountItem.StringValue);
 
                     }
                     catch (Exception)
@@ -450,9 +450,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 {
                     Tracer.Debug("GetConfigSettings() - PingRetryCount not found in config file: " + COMPONENT_NAME + ".config.xml.  Setting default");
                     pingRetryCount = DEFAULT_PING_RETRY_COUNT;
-                    item3 = new ConfigurationItemString("SpecifiedAddress.PingRetryCount", null);
-                    item3.StringValue = pingRetryCount.ToString();
-                    configHelper.SetConfigurationItem(item3);
+                    pingRetryCountItem = new ConfigurationItemString("SpecifiedAddress.PingRetryCount", null);
+                    pingRetryCountItem.StringValue = pingRetryCount.ToString();
+                    configHelper.SetConfigurationItem(pingRetryCountItem);
                 }
             }
             catch (ConfigurationException e)
