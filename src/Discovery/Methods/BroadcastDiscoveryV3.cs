@@ -146,7 +146,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             IPEndPoint localEnd = new IPEndPoint(IPAddress.Any, 0);
 
             IPEndPoint senderEnd = new IPEndPoint(IPAddress.Any, 0);
-            EndPoint senderRemote = (EndPoint)(senderEnd);
+            EndPoint senderRemote = senderEnd;
 
             using (Socket broadcastSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
@@ -160,7 +160,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                     broadcastSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 
                     //Create Endpoint using discovery address and Snmp Port
-                    EndPoint endPoint = (EndPoint)new IPEndPoint(broadcastAddress, 161);
+                    EndPoint endPoint = new IPEndPoint(broadcastAddress, 161);
 
                     // Send the msg to the specified endpoint.
                     broadcastSocket.SendTo(snmpMsgEncoded, endPoint);

@@ -159,7 +159,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             NetworkNodeCollection nodes = new NetworkNodeCollection();
             lock (syncRoot)
             {
-                int workerCount = (int)Math.Max( ( specifiedAddressSettings.SpecifiedNodes.Count / 256 ), 1 ) * 5;
+                int workerCount = Math.Max( ( specifiedAddressSettings.SpecifiedNodes.Count / 256 ), 1 ) * 5;
                 if (workerCount > pingThreadCount)
                     workerCount = pingThreadCount;
 

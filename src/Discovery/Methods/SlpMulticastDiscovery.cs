@@ -266,7 +266,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
             {
                 IPEndPoint ipAny = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint epAny = (EndPoint)ipAny;
+                EndPoint epAny = ipAny;
                 try
                 {
                     // The IPAddress.Any and Port 0 let the OS automatically allocate

@@ -177,7 +177,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             }
 
             ep = new IPEndPoint(IPAddress.Any, 0);
-            epAny = (EndPoint)ep;
+            epAny = ep;
             // One 1400-byte buffer is reused for every datagram; only the bytes received are read.
             Byte[] returnData = new Byte[1400];
             // Kept here because another thread's CloseSocket clears the field while this loop runs.
@@ -390,7 +390,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             IPAddress myIpaddr = IPV4AddressResolver.GetLocalIPv4Address();
             IPEndPoint endPoint = new IPEndPoint(myIpaddr, 427);
 
-            EndPoint svrEp = (EndPoint)endPoint;
+            EndPoint svrEp = endPoint;
 
             // Get the data                            
             byte[] msg = null;
