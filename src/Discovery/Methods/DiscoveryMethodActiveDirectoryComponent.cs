@@ -567,18 +567,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 adCol.Add(attributeObj);
                 node.AdObjects = adCol;
 
-                bool lockOwned = false;
-                try
+                lock (nodeList)
                 {
-                    System.Threading.Monitor.Enter(nodeList = adData.NodeList, ref lockOwned);
                     nodeList.Add(node);
-                }
-                finally
-                {
-                    if (lockOwned)
-                    {
-                        System.Threading.Monitor.Exit(nodeList);
-                    }
                 }
             }
             catch (Exception ex)
