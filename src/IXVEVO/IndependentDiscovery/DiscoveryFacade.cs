@@ -50,7 +50,7 @@ namespace IXVEVO.IndependentDiscovery
         /// Highest first octet accepted by IpRangeCustomValidation; first octets of 0 or above 253
         /// are refused.
         /// </summary>
-        private const int MaxIPTagValue = 253;
+        private const int MaxFirstOctetValue = 253;
         private bool _refreshConfigurationItems;
         private bool _enablePCConnectDiscovery;
 
@@ -138,11 +138,11 @@ namespace IXVEVO.IndependentDiscovery
             String endIpSubValue = ipRange.EndIpAddress.Substring(0, indexOfEndDot);
             // Start and end each need a first octet from 1 to 253. The two checks are independent,
             // so no ordering between start and end is tested in this method.
-            if ((Convert.ToInt32(startIpSubValue) == 0) || (Convert.ToInt32(startIpSubValue) > MaxIPTagValue))
+            if ((Convert.ToInt32(startIpSubValue) == 0) || (Convert.ToInt32(startIpSubValue) > MaxFirstOctetValue))
             {
                 return false;
             }
-            if ((Convert.ToInt32(endIpSubValue) == 0) || (Convert.ToInt32(endIpSubValue) > MaxIPTagValue))
+            if ((Convert.ToInt32(endIpSubValue) == 0) || (Convert.ToInt32(endIpSubValue) > MaxFirstOctetValue))
             {
                 return false;
             }
