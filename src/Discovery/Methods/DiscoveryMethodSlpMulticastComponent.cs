@@ -378,9 +378,9 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
         /// <param name="settings">Discovery settings.</param>
         private void SetConfigDefaultSettings(DiscoverySettings settings)
         {
-            DiscoverySettingsSlpMulticast spltSettings = settings as DiscoverySettingsSlpMulticast;
+            DiscoverySettingsSlpMulticast slpSettings = settings as DiscoverySettingsSlpMulticast;
 
-            if (spltSettings == null)
+            if (slpSettings == null)
             {
                 throw new DiscoveryException("SetConfigDefaultSettings() - Not valid DiscoverySettingsSlpMulticast type.");
             }
@@ -404,7 +404,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                 // Update config object -- TTL.
                 ConfigurationItemString slpTtl = new ConfigurationItemString("SLPMulticast.Ttl", null);
-                defaultTtl = spltSettings.Ttl;
+                defaultTtl = slpSettings.Ttl;
                 slpTtl.StringValue = defaultTtl.ToString();
 
                 // Save configuration file.

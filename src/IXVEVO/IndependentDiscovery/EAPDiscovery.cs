@@ -274,7 +274,7 @@ namespace IXVEVO.IndependentDiscovery
         /// It accepts a guid parameter which identifies the given discovery operation. 
         /// A callback object will be updated when new devices are discovered asynchronously.
         /// </summary>
-        /// <param name="disocveryId">Guid of the discovery operation</param>
+        /// <param name="discoveryId">Guid of the discovery operation</param>
         /// <param name="ipCollection"> IP Range Collection on which discovery has to be performed</param>
         /// <param name="dc">SNMP credentials</param>
         /// <param name="callbackObject">Callback object for discovery complete</param>
@@ -284,10 +284,10 @@ namespace IXVEVO.IndependentDiscovery
         /// <param name="enablePCConnectDiscovery">Enables the PC connect discovery of the resolver manager</param>
         /// <param name="oidCollection">OID vs OidType mapping for the AT MSP query</param>
         /// <param name="hpSupportedDeviceModelCollection">Specifies an array of model names supported by IXVEVO</param>
-        public IPRangeDiscoveryAgent(Guid disocveryId, IPRangeCollection ipCollection, DiscoveryCredentials dc, IDiscoveryObject callbackObject, int slicingInfo, int threadPoolSize, bool isOneWattCheckNeeded, bool enablePCConnectDiscovery,
+        public IPRangeDiscoveryAgent(Guid discoveryId, IPRangeCollection ipCollection, DiscoveryCredentials dc, IDiscoveryObject callbackObject, int slicingInfo, int threadPoolSize, bool isOneWattCheckNeeded, bool enablePCConnectDiscovery,
             IDictionary<string, OidType> oidCollection, IEnumerable<string> hpSupportedDeviceModelCollection)
         {
-            _guidOfOperation = disocveryId;
+            _guidOfOperation = discoveryId;
             _ipRangeCollection = ipCollection;
             _deviceCredentials = dc;
             _threadPoolSize = threadPoolSize;
