@@ -171,7 +171,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
                 }
                 catch (SocketException se)
                 {
-                    if (se.ErrorCode == 10049)
+                    if (se.ErrorCode == (int)SocketError.AddressNotAvailable)
                     {
                         tracer.Warning("SendBroadcast() - SocketErrorCode : " + se.SocketErrorCode, se);
                         throw new InvalidAddressException(se.Message, se);

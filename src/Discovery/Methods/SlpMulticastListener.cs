@@ -257,7 +257,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                     // Error code 10060 is the Winsock timed-out code; on it, or on a datagram too long
                     // for the buffer, the loop continues while the state is Started and exits otherwise.
-                    if (ex.ErrorCode == 10060 || ex.SocketErrorCode == SocketError.MessageSize) // timeout waiting for response, or datagram dropped
+                    if (ex.ErrorCode == (int)SocketError.TimedOut || ex.SocketErrorCode == SocketError.MessageSize) // timeout waiting for response, or datagram dropped
                     {
                         // Check if listener stopped
                         if (state != ListenerState.Started)
