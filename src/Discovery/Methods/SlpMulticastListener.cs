@@ -177,7 +177,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             }
 
             ep = new IPEndPoint(IPAddress.Any, 0);
-            epAny = (EndPoint)ep;
+            epAny = ep;
             // One 1400-byte buffer is reused for every datagram; only the bytes received are read.
             Byte[] returnData = new Byte[1400];
             // Kept here because another thread's CloseSocket clears the field while this loop runs.
@@ -257,7 +257,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
 
                     // Error code 10060 is the Winsock timed-out code; on it, or on a datagram too long
                     // for the buffer, the loop continues while the state is Started and exits otherwise.
-                    if (ex.ErrorCode == 10060 || ex.SocketErrorCode == SocketError.MessageSize) // timeout waiting for response, or datagram dropped
+                    if (ex.ErrorCode == (int)SocketError.TimedOut || ex.SocketErrorCode == SocketError.MessageSize) // timeout waiting for response, or datagram dropped
                     {
                         // Check if listener stopped
                         if (state != ListenerState.Started)
@@ -390,7 +390,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             IPAddress myIpaddr = IPV4AddressResolver.GetLocalIPv4Address();
             IPEndPoint endPoint = new IPEndPoint(myIpaddr, 427);
 
-            EndPoint svrEp = (EndPoint)endPoint;
+            EndPoint svrEp = endPoint;
 
             // Get the data                            
             byte[] msg = null;
