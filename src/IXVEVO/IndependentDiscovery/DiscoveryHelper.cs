@@ -41,7 +41,7 @@ namespace IXVEVO.IndependentDiscovery
                         break;
 
                     case IndependentDiscovery.OidType.MultiVendorHex:
-                        oldOidCollection.Add(pair.Key, IXVEVO.Imaging.Wjp.Sdk.Core.Framework.OidType.MuitiVendorHex);
+                        oldOidCollection.Add(pair.Key, IXVEVO.Imaging.Wjp.Sdk.Core.Framework.OidType.MultiVendorHex);
                         break;
 
                     // Any value not listed above, such as an integer cast to the enum, falls back

@@ -402,7 +402,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                     foreach (KeyValuePair<string, OidType> oidKeyValue in oidCollection)
                     {
                         StringCollection stringCollection = new StringCollection();
-                        if (oidKeyValue.Value == OidType.MultiVendor || oidKeyValue.Value == OidType.Common || oidKeyValue.Value == OidType.MuitiVendorHex)
+                        if (oidKeyValue.Value == OidType.MultiVendor || oidKeyValue.Value == OidType.Common || oidKeyValue.Value == OidType.MultiVendorHex)
                         {
                             stringCollection.Add(oidKeyValue.Key);
                             try
@@ -488,7 +488,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             string value = null;
             foreach (SnmpVar item in snmpResponse)
             {
-                if (oidType == OidType.MuitiVendorHex)
+                if (oidType == OidType.MultiVendorHex)
                 {
                     value = this.ConvertToHexStringFromSnmpResponse(item);                    
                 }

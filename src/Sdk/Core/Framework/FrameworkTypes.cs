@@ -40,7 +40,7 @@ namespace IXVEVO.Imaging.Wjp.Sdk.Core.Framework
         HP,
         Common,
         MultiVendor,
-        MuitiVendorHex
+        MultiVendorHex
     }
 
     public enum FileType
