@@ -507,12 +507,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
         private bool GetConfigDefaults()
         {
             IConfigurable pd = ConfigurationHelper.Instance;
-            ConfigurationItemString testCis = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpTimeout");
-            if (testCis != null)
+            ConfigurationItemString timeoutItem = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpTimeout");
+            if (timeoutItem != null)
             {
                 try
                 {
-                    this.defSettings.SnmpTimeout = System.Convert.ToInt32(testCis.StringValue);
+                    this.defSettings.SnmpTimeout = System.Convert.ToInt32(timeoutItem.StringValue);
                 }
                 catch (System.Exception)
                 {
@@ -523,12 +523,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             {
                 this.SetConfigurationItem("ResolverMethodDevice.DefaultSnmpTimeout", this.defSettings.SnmpTimeout.ToString());
             }
-            ConfigurationItemString cis = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpPort");
-            if (cis != null)
+            ConfigurationItemString portItem = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpPort");
+            if (portItem != null)
             {
                 try
                 {
-                    this.defSettings.SnmpPort = System.Convert.ToInt32(cis.StringValue);
+                    this.defSettings.SnmpPort = System.Convert.ToInt32(portItem.StringValue);
                 }
                 catch (System.Exception)
                 {
@@ -541,12 +541,12 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver.Methods
             }
 
 
-            ConfigurationItemString cis3 = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpRetries");
-            if (cis3 != null)
+            ConfigurationItemString retriesItem = (ConfigurationItemString)pd.GetConfigurationItem("ResolverMethodDevice.DefaultSnmpRetries");
+            if (retriesItem != null)
             {
                 try
                 {
-                    this.defSettings.SnmpRetries = System.Convert.ToInt32(cis3.StringValue);
+                    this.defSettings.SnmpRetries = System.Convert.ToInt32(retriesItem.StringValue);
                 }
                 catch (System.Exception)
                 {
