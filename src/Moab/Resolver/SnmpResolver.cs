@@ -328,14 +328,14 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         private NetworkNodeCollection ResolveMultiVendorDevices(NetworkNode node, Credential snmpCred, IDictionary<string, OidType> oidCollection, IEnumerable<string> hpSupportedDeviceModelCollection, ref SnmpResults response)
         {
             NetworkNodeCollection nodeCol = new NetworkNodeCollection();
-            StringCollection mibCollection = new StringCollection() { "1.3.6.1.2.1.25.3.2.1.3" };
+            StringCollection mibCollection = new StringCollection() { Oid.OID_RES_MIB_ID };
             
             // Get the device description reported by the device
             response = SnmpGetNextAtPort(node.AddressIpv4, snmpCred, -1, MultipleDeviceTechnology.None, mibCollection, 1000, 1, false);
 
             // Resolve the vendor specific oids only for devices that are not hp supported models
             string sysServices = string.Empty;
-            SnmpVar sysServVar = GetSnmpVar("1.3.6.1.2.1.25.3.2.1.3", response);
+            SnmpVar sysServVar = GetSnmpVar(Oid.OID_RES_MIB_ID, response);
 
             if (sysServVar != null && sysServVar.Value != null)
             {
@@ -386,14 +386,14 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 {
                     BuildOidResponse(dNode.ResolvedOids, snmpResponse, OidType.HP);
 
-                    if (dNode.ResolvedOids.ContainsKey("1.3.6.1.2.1.2.2.1.6"))
+                    if (dNode.ResolvedOids.ContainsKey(Oid.OID_IF_PHYS_ADDRESS))
                     {
-                        dNode.ResolvedOids.Remove("1.3.6.1.2.1.2.2.1.6");
+                        dNode.ResolvedOids.Remove(Oid.OID_IF_PHYS_ADDRESS);
                     }
 
                     if (!string.IsNullOrEmpty(hwAddr))
                     {
-                        dNode.ResolvedOids.Add("1.3.6.1.2.1.2.2.1.6", hwAddr);
+                        dNode.ResolvedOids.Add(Oid.OID_IF_PHYS_ADDRESS, hwAddr);
                     }
                 }
                 else if (!IsSupportedMCID(dNode.BitronicsId))
@@ -425,14 +425,14 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 else // Bitronics Device is an unsupported HP printer
                 {
                     this.BuildOidResponse(dNode.ResolvedOids, snmpResponse, OidType.HP);
-                    if (dNode.ResolvedOids.ContainsKey("1.3.6.1.2.1.2.2.1.6"))
+                    if (dNode.ResolvedOids.ContainsKey(Oid.OID_IF_PHYS_ADDRESS))
                     {
-                        dNode.ResolvedOids.Remove("1.3.6.1.2.1.2.2.1.6");
+                        dNode.ResolvedOids.Remove(Oid.OID_IF_PHYS_ADDRESS);
                     }
 
                     if (!string.IsNullOrEmpty(hwAddr))
                     {
-                        dNode.ResolvedOids.Add("1.3.6.1.2.1.2.2.1.6", hwAddr);
+                        dNode.ResolvedOids.Add(Oid.OID_IF_PHYS_ADDRESS, hwAddr);
                     }
                 }
 
@@ -592,7 +592,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             try
             {
                 hwAddr = ResolveHardwareAddress(snmpResponse, node, snmpCred);
-                SnmpVar ppcPortVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.13.1", snmpResponse);
+                SnmpVar ppcPortVar = GetSnmpVar(Oid.OID_NP_PORT_NUM_PORTS, snmpResponse);
                 if (ppcPortVar != null && ppcPortVar.Value is int)
                 {
                     jetdirectMultiDevice = (int)ppcPortVar.Value;
@@ -729,7 +729,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         {
             if (dNode.SysDesc != null && SnmpResolver.DeviceIsCanon(dNode.SysDesc))
             {
-                string serialNumberForCanon = this.GetOidValue(dNode, "1.3.6.1.4.1.1602.1.2.1.4");
+                string serialNumberForCanon = this.GetOidValue(dNode, Oid.OID_CANON_SERIAL_NUM);
                 if (!string.IsNullOrEmpty(serialNumberForCanon))
                 {
                     dNode.SerialNum = serialNumberForCanon;
@@ -751,7 +751,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         {            
             string hwAddr = null;            
             Byte[] hwBytes = null;
-            SnmpVar hwVar = this.GetSnmpVar("1.3.6.1.2.1.2.2.1.6", response);
+            SnmpVar hwVar = this.GetSnmpVar(Oid.OID_IF_PHYS_ADDRESS, response);
             if ((hwVar != null) && (hwVar.Value != null) && (!hwVar.Value.ToString().Equals("")) && !AllZeros(hwVar.ValueBytes))
             {
                 try
@@ -787,7 +787,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 {
                     hwVar = hwResponse[loop];
 
-                    if (hwVar.Oid.IndexOf("1.3.6.1.2.1.2.2.1.6") <= -1)
+                    if (hwVar.Oid.IndexOf(Oid.OID_IF_PHYS_ADDRESS) <= -1)
                     {
                         break;
                     }
@@ -850,7 +850,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveSysUpTime(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar sysUptimeVar = this.GetSnmpVar("1.3.6.1.2.1.1.3.0", response);
+            SnmpVar sysUptimeVar = this.GetSnmpVar(Oid.OID_INSTANCE_SYS_UPTIME, response);
             if (sysUptimeVar != null)
             {
                 dNode.SysUpTime = sysUptimeVar.Value.ToString();
@@ -864,7 +864,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveSysName(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar sysNameVar = this.GetSnmpVar("1.3.6.1.2.1.1.5.0", response);
+            SnmpVar sysNameVar = this.GetSnmpVar(Oid.OID_INSTANCE_SYS_NAME, response);
             if (sysNameVar != null)
             {
                 dNode.SysName = sysNameVar.Value.ToString();
@@ -878,7 +878,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveResMibId(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar resMibVar = GetSnmpVar("1.3.6.1.2.1.25.3.2.1.3.1", response);
+            SnmpVar resMibVar = GetSnmpVar(Oid.OID_INSTANCE_RES_MIB_ID, response);
             if (resMibVar != null)
             {
                 dNode.ResMibId = resMibVar.Value.ToString();
@@ -892,7 +892,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveSysDescr(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar sysDescrVar = GetSnmpVar("1.3.6.1.2.1.1.1.0", response);
+            SnmpVar sysDescrVar = GetSnmpVar(Oid.OID_INSTANCE_SYS_DESCR, response);
             if (sysDescrVar != null)
             {
                 dNode.SysDesc = sysDescrVar.Value.ToString();
@@ -906,7 +906,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveGdStatusId(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar gdString = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.1.1.7.0", response);
+            SnmpVar gdString = GetSnmpVar(Oid.OID_INSTANCE_GD_STATUS_ID, response);
             if (gdString != null)
             {
                 dNode.GdStatusId = gdString.Value.ToString();
@@ -920,7 +920,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveNpNpiPaeClass(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar paeClassVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.8.3.2.0", response);
+            SnmpVar paeClassVar = GetSnmpVar(Oid.OID_INSTANCE_NP_NPI_PAE_CLASS, response);
             if (paeClassVar != null)
             {
                 dNode.NpNpiPaeClass = paeClassVar.Value.ToString();
@@ -934,7 +934,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveNpNpiPaeId(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar paeIdVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.8.3.3.0", response);
+            SnmpVar paeIdVar = GetSnmpVar(Oid.OID_INSTANCE_NP_NPI_PAE_ID, response);
             if (paeIdVar != null)
             {
                 dNode.NpNpiPaeId = paeIdVar.Value.ToString();
@@ -948,7 +948,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveNpPortNumPorts(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar idVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.13.1.0", response);
+            SnmpVar idVar = GetSnmpVar(Oid.OID_INSTANCE_NP_PORT_NUM_PORTS, response);
             if (idVar != null && (idVar.Value is int))
             {
                 dNode.NumPorts = (int)idVar.Value;
@@ -1054,7 +1054,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolvePrinterFirmwareVer(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar firmwareVar = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.4.2.1.1.3.6.0", response);
+            SnmpVar firmwareVar = GetSnmpVar(Oid.OID_INSTANCE_PRINTER_FIRM_VER, response);
             if (firmwareVar != null && firmwareVar.Value != null)
             {
                 dNode.PrinterFirmwareVersion = firmwareVar.Value.ToString();
@@ -1068,7 +1068,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveJetDirectVer(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar sysDescrVar = GetSnmpVar("1.3.6.1.2.1.1.1.0", response);
+            SnmpVar sysDescrVar = GetSnmpVar(Oid.OID_INSTANCE_SYS_DESCR, response);
             if (sysDescrVar != null && sysDescrVar.Value != null)
             {
                 string sysDescr = sysDescrVar.Value.ToString();
@@ -1097,7 +1097,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveNicModel(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar nicVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.1.10", response);
+            SnmpVar nicVar = GetSnmpVar(Oid.OID_JETDIRECT_MODEL, response);
             if (nicVar != null && nicVar.Value != null)
             {
                 dNode.NicModel = nicVar.Value.ToString();
@@ -1105,7 +1105,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
 
             if (string.IsNullOrEmpty(dNode.NicModel))
             {
-                nicVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.10.6", response);
+                nicVar = GetSnmpVar(Oid.OID_JETDIRECT_CODE, response);
                 if (nicVar != null && nicVar.Value != null)
                 {
                     string sub = nicVar.Value.ToString();
@@ -1177,7 +1177,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>        
         private void ResolveStdPrinterMibCompliant(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar stdPrinterMib = this.GetSnmpVar("1.3.6.1.2.1.43", response);
+            SnmpVar stdPrinterMib = this.GetSnmpVar(Oid.TREE_STD_PRINTER_MIB, response);
             if (stdPrinterMib != null && stdPrinterMib.Error == SnmpErrorType.NoError)
             {
                 dNode.StdPrinterMib = true;
@@ -1191,14 +1191,14 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>
         private void ResolveSerialNum(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar serialVar = this.GetSnmpVar("1.3.6.1.4.1.11.2.3.9.4.2.1.1.3.3", response);
+            SnmpVar serialVar = this.GetSnmpVar(Oid.OID_SERIAL_NUM, response);
             if (serialVar != null && serialVar.Value != null)
             {
                 dNode.SerialNum = serialVar.Value.ToString();
                 return;
             }
 
-            serialVar = this.GetSnmpVar("1.3.6.1.2.1.43.5.1.1.17", response);
+            serialVar = this.GetSnmpVar(Oid.OID_STD_MIB_SERIAL_NUM, response);
             if (serialVar != null && serialVar.Value != null)
             {
                 dNode.SerialNum = serialVar.Value.ToString();
@@ -1246,7 +1246,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The latest batch of responses for the device in question</param>
         private void ResolveModelNumber(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar modelVar = this.GetSnmpVar("1.3.6.1.4.1.11.2.3.9.4.2.1.1.3.1", response);
+            SnmpVar modelVar = this.GetSnmpVar(Oid.OID_MODEL_NUM, response);
             if (modelVar != null && modelVar.Value != null)
             {
                 dNode.ModelNum = modelVar.Value.ToString();
@@ -1260,7 +1260,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The Snmp response object</param>
         private void ResolveSnmpState(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar snmpStateVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.7.27", response);
+            SnmpVar snmpStateVar = GetSnmpVar(Oid.OID_NP_CTL_SNMP_VERSION_ACCESS, response);
             if (snmpStateVar != null && snmpStateVar.Value is int)
             {
                 int snmpState;
@@ -1278,7 +1278,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         {
             bool devIsProxy = false;
 
-            SnmpVar sysDescrVar = this.GetSnmpVar("1.3.6.1.2.1.1.1", response);
+            SnmpVar sysDescrVar = this.GetSnmpVar(Oid.OID_SYS_DESCR, response);
             if (sysDescrVar != null)
             {
                 if (sysDescrVar.Value is string)
@@ -1293,7 +1293,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
 
             devIsProxy = ResolverHelper.ValidStringValue(dNode.SysDesc) ? this.DeviceIsHpPcConnectProxy(response, dNode.SysDesc) : false;
             
-            SnmpVar scannerVar = this.GetSnmpVar("1.3.6.1.4.1.11.2.3.9.5.1.3.1.4.0", response);
+            SnmpVar scannerVar = this.GetSnmpVar(Oid.OID_INSTANCE_SCANNER_SCN_MODEL, response);
             if (scannerVar != null)
             {
                 dNode.DeviceType = devIsProxy ? DeviceType.DEV_HP_PROXY.ToString() : DeviceType.DEV_HP_SCANNER.ToString();
@@ -1604,7 +1604,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <param name="response">The SNMP response object</param>
         private void ResolveDeviceId(DeviceNode dNode, SnmpResults response)
         {
-            SnmpVar idVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.8.3.3", response);
+            SnmpVar idVar = GetSnmpVar(Oid.OID_NP_NPI_PAE_ID, response);
             if (idVar != null && idVar.Value != null && (idVar.Value is int))
             {
                 string id = idVar.Value.ToString();
@@ -1625,13 +1625,13 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         {
             string model = "";
 
-            SnmpVar productVar = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.4.2.1.1.3.2", response);
+            SnmpVar productVar = GetSnmpVar(Oid.OID_MODEL_NAME, response);
             if (productVar != null && productVar.Value is string)
             {
                 model = productVar.Value.ToString();
             }
 
-            SnmpVar stdPrinterIdVar = GetSnmpVar("1.3.6.1.2.1.25.3.2.1.3", response);
+            SnmpVar stdPrinterIdVar = GetSnmpVar(Oid.OID_RES_MIB_ID, response);
             if (stdPrinterIdVar != null)
             {
                 if (stdPrinterIdVar.Value is string)
@@ -1644,7 +1644,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 }
             }
 
-            SnmpVar gdString = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.1.1.7", response);
+            SnmpVar gdString = GetSnmpVar(Oid.OID_GD_STATUS_ID, response);
             if (gdString != null)
             {
                 if (gdString.Value is string)
@@ -1684,7 +1684,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
             {
                 if (SnmpResolver.DeviceIsCanon(dNode.StandardPrinterId))
                 {
-                    model = this.GetOidValue(dNode, "1.3.6.1.4.1.1602.1.1.1.1");
+                    model = this.GetOidValue(dNode, Oid.OID_HP_CANON_COBRAND);
                     if (string.IsNullOrEmpty(model))
                     {
                         model = dNode.StandardPrinterId;
@@ -1705,7 +1705,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
 
             if (dNode.DeviceType == DeviceType.DEV_HP_SCANNER.ToString() || (dNode.DeviceType == DeviceType.DEV_HP_PROXY.ToString() && dNode.DeviceClass == DeviceClass.PTR_CLASS_SCANNER.ToString()))
             {
-                SnmpVar scannerVar = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.5.1.3.1.4.0", response);
+                SnmpVar scannerVar = GetSnmpVar(Oid.OID_INSTANCE_SCANNER_SCN_MODEL, response);
                 if (scannerVar != null && scannerVar.Value != null)
                 {
                     dNode.DeviceModel = scannerVar.Value.ToString();
@@ -2123,7 +2123,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <returns>Apple Talk Oid Collection</returns>
         private StringCollection GetAppleTalkOids()
         {
-            return new StringCollection() { "1.3.6.1.4.1.11.2.4.3.8.3.3.0" };
+            return new StringCollection() { Oid.OID_INSTANCE_NP_NPI_PAE_APPLETALK_ID };
         }
         
         #endregion
@@ -2253,7 +2253,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 return false;
             }
 
-            SnmpVar jdOidVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.13.1", response);
+            SnmpVar jdOidVar = GetSnmpVar(Oid.OID_NP_PORT_NUM_PORTS, response);
             if (jdOidVar == null || jdOidVar.Value == null)
             {
                 return false;
@@ -2261,7 +2261,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
 
             ////check if this is a virtual proxy that simulates a jedi
             Regex jedyRegex = new Regex(".*Jedi Simulator.*", RegexOptions.IgnoreCase);
-            SnmpVar productVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.1.10", response);
+            SnmpVar productVar = GetSnmpVar(Oid.OID_JETDIRECT_MODEL, response);
             if (productVar != null && productVar.Value != null &&
                 jedyRegex.Match(productVar.Value.ToString()).Success)
             {
@@ -2944,7 +2944,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
                 return;
             }
 
-            SnmpVar miscDevTypeVar = GetSnmpVar("1.3.6.1.4.1.11.2.4.3.8.3.2.0", response);
+            SnmpVar miscDevTypeVar = GetSnmpVar(Oid.OID_INSTANCE_NP_NPI_PAE_CLASS, response);
             string deviceClass;
 
             if (miscDevTypeVar != null)
@@ -3097,7 +3097,7 @@ namespace IXVEVO.Imaging.Wjp.Moab.Resolver
         /// <returns>true if the response indicates that the device is unknown.</returns>
         private bool DeviceIsUnknownOrDisconnected(SnmpResults response)
         {
-            SnmpVar gdStatusIdVar = GetSnmpVar("1.3.6.1.4.1.11.2.3.9.1.1.7", response);
+            SnmpVar gdStatusIdVar = GetSnmpVar(Oid.OID_GD_STATUS_ID, response);
             if ((gdStatusIdVar != null) && (gdStatusIdVar.Value is string))
             {
                 string gdStatusId = gdStatusIdVar.Value as string;
