@@ -462,8 +462,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                     return (probeMatches);
                 }
 
-                IPEndPoint receiverEndPoint_outer = new IPEndPoint(WSHelper.LocalIPAddress, 0);
-                EndPoint ep = receiverEndPoint_outer as EndPoint;
+                IPEndPoint localEndPoint = new IPEndPoint(WSHelper.LocalIPAddress, 0);
 
                 ASCIIEncoding asciienc = new ASCIIEncoding();
                 byte[] probeStringAsBytes = asciienc.GetBytes(probeString);
@@ -476,15 +475,14 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                     socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, ReceiveTimeout);
                     socket.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.MulticastTimeToLive, ttl);
-                    socket.Bind(ep);
+                    socket.Bind(localEndPoint);
 
-                    IPAddress unicastAddr = ipAddress;
-                    IPEndPoint unicastFinalIPAddress = new IPEndPoint(unicastAddr, port);
+                    IPEndPoint probeEndPoint = new IPEndPoint(ipAddress, port);
                     bool matchFound = false;
 
                     for (int i = 0; i < NumberProbeTransmissions; i++)
                     {
-                        socket.SendTo(probeStringAsBytes, unicastFinalIPAddress);
+                        socket.SendTo(probeStringAsBytes, probeEndPoint);
 
                         while (true)
                         {
@@ -494,12 +492,10 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                 byte[] receiveBuffer = new byte[BufferSize];
 
                                 //Receiving "EndPoint" by reference
-                                IPEndPoint receiverEndPoint = new IPEndPoint(IPAddress.Any, 0);
-
-                                EndPoint receiverEP = (receiverEndPoint as EndPoint);
+                                EndPoint senderEndPoint = new IPEndPoint(IPAddress.Any, 0);
 
                                 //----------------------- Receive function call is BLOCKING
-                                int received = socket.ReceiveFrom(receiveBuffer, ref receiverEP);
+                                int received = socket.ReceiveFrom(receiveBuffer, ref senderEndPoint);
 
                                 String probeMatchString = Encoding.UTF8.GetString(receiveBuffer, 0, received);
 
@@ -522,7 +518,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
                                     if (WSHelper.IsProbeMatch(probeMatch.DocumentElement))
                                     {
                                         //should make sure this is hp printer
-                                        if (WSHelper.IsHPDevice((IXPathNavigable)probeMatch.DocumentElement))
+                                        if (WSHelper.IsHPDevice(probeMatch.DocumentElement))
                                         {
                                             if (WSHelper.MatchesMessageId(messageId, probeMatch.DocumentElement))
                                             {
