@@ -698,16 +698,16 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web.Services
 				return null;
 			}
 
-			string serialNo = null;
+			string itemValue = null;
 
 			var xmlList = xmlElement.GetElementsByTagName(item, nameSpace);
 
 			if (xmlList != null && xmlList.Count > 0)
 			{
-				serialNo = xmlList[0].InnerXml;
+				itemValue = xmlList[0].InnerXml;
 			}
 
-			return serialNo;
+			return itemValue;
 		}
 		#endregion
 
