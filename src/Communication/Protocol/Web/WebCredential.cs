@@ -40,9 +40,7 @@ namespace IXVEVO.Imaging.Wjp.Communication.Protocol.Web
         {
             get
             {
-                System.Net.NetworkCredential _credentials =
-                        new System.Net.NetworkCredential(networkuser, networkpass);
-                return _credentials;
+                return new System.Net.NetworkCredential(networkuser, networkpass);
             }
             set
             {
