@@ -69,7 +69,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
         }
         #endregion
 
-        #region IDictionaryMethod methods
+        #region IDiscoveryMethod methods
         public DiscoveryMethodWsDiscoveryComponent
             (IDiscoveryManagerPlus discoveryManagerPlus, 
             IEventRouter eventRouter,
@@ -232,9 +232,7 @@ namespace IXVEVO.Imaging.Wjp.Discovery.Methods
             Tracer.Debug("StartDiscovery - Number of Probe Transmissions = " + dSettings.NumberProbeTransmissions);
             Tracer.Debug("StartDiscovery - Transmsission Delay (ms) = " + dSettings.RetransmissionDelay);
 
-            WsDiscovery wsDiscovery = null;
-
-            wsDiscovery = new WsDiscovery(
+            WsDiscovery wsDiscovery = new WsDiscovery(
                 discovery,
                 this,
                 dSettings.Ttl,
